@@ -1,0 +1,8 @@
+namespace Add.SecureStorage
+{
+	public enum SecureStorageMode
+	{
+		CommonApplicationData,
+		LocalApplicationData
+	}
+}

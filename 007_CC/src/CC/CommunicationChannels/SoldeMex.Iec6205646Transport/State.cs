@@ -1,0 +1,8 @@
+namespace SoldeMex.Iec6205646Transport
+{
+  internal enum State
+  {
+    Disconnected,
+    Connected
+  }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace Add.Common.Types
+{
+    public interface IInteractionInfoProvider
+    {
+        event EventHandler<SendAttemptEventArgs> SendAttempt;
+        event EventHandler<ResponseEventArgs> Response;
+    }
+}

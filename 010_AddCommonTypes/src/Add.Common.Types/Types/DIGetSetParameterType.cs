@@ -1,0 +1,8 @@
+namespace DorlaNex.Common.Types
+{
+    public enum DIGetSetParameterType : byte
+    {
+        Get,
+        Set
+    }
+}

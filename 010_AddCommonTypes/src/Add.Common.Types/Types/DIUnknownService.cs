@@ -1,0 +1,7 @@
+namespace DorlaNex.Common.Types
+{
+    public enum DIUnknownService : byte
+    {
+        Unknown = 0x00
+    }
+}

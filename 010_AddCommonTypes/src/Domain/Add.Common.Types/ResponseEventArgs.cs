@@ -1,0 +1,7 @@
+namespace Add.Common.Types
+{
+    public class ResponseEventArgs : DeviceInteractionEventArgs
+    {
+
+    }
+}

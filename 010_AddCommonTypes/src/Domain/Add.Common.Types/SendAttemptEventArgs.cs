@@ -1,0 +1,6 @@
+namespace Add.Common.Types
+{
+    public class SendAttemptEventArgs : DeviceInteractionEventArgs
+    {
+    }
+}

@@ -1,0 +1,21 @@
+namespace SelraNix
+{
+    /// <summary>
+    /// Type of aarq.result
+    /// </summary>
+    public enum AssociationResult
+    {
+        /// <summary>
+        /// Accepted
+        /// </summary>
+        Accepted  = 0x00,
+        /// <summary>
+        /// RejectedPermanent
+        /// </summary>
+        RejectedPermanent = 0x01,
+        /// <summary>
+        /// RejectedTransient
+        /// </summary>
+        RejectedTransient = 0x02
+    }
+}

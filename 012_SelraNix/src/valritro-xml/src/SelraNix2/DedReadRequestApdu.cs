@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+
+namespace SelraNix
+{
+    public class DedReadRequestApdu : CosemApduCiphered
+    {
+        public override ApduType Type
+        {
+            get { return ApduType.DedReadRequest; }
+        }
+
+        public DedReadRequestApdu(List<Byte> cipheredService)
+        {
+            this.CipheredService = cipheredService;
+        }
+
+        [Obsolete("IsConfirmed is deprecated, please use CosemApduLn.InvokeId.IsConfirmed instead.")]
+        public override bool IsConfirmed()
+        {
+            return true;
+        }
+
+        public override bool IsDedCiphered()
+        {
+            return true;
+        }
+
+    }
+}

@@ -1,0 +1,31 @@
+using System;
+using System.Collections.Generic;
+
+namespace SelraNix
+{
+    public class GloReadRequestApdu : CosemApduCiphered
+    {
+        public override ApduType Type
+        {
+            get { return ApduType.GloReadRequest; }
+        }
+
+        public GloReadRequestApdu(List<Byte> cipheredService)
+        {
+            this.CipheredService = cipheredService;
+        }
+
+        [Obsolete("IsConfirmed is deprecated, please use CosemApduLn.InvokeId.IsConfirmed instead.")]
+        public override bool IsConfirmed()
+        {
+            return true;
+        }
+
+        public override bool IsGloCiphered()
+        {
+            return true;
+        }
+        
+
+    }
+}

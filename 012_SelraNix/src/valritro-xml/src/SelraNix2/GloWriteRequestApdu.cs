@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+
+namespace SelraNix
+{
+    public class GloWriteRequestApdu : CosemApduCiphered
+    {
+        public override ApduType Type
+        {
+            get { return ApduType.GloWriteRequest; }
+        }
+
+        public GloWriteRequestApdu(List<Byte> cipheredService)
+        {
+            this.CipheredService = cipheredService;
+        }
+
+        [Obsolete("IsConfirmed is deprecated, please use CosemApduLn.InvokeId.IsConfirmed instead.")]
+        public override bool IsConfirmed()
+        {
+            return true;
+        }
+
+        public override bool IsGloCiphered()
+        {
+            return true;
+        }
+    }
+}

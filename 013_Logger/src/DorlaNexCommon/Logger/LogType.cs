@@ -1,0 +1,11 @@
+namespace DorlaNex.Interfaces
+{
+	public enum LogType : byte
+	{
+		Info,
+		Warning,
+		Error,
+		FatalError,
+		Debug
+	}
+}

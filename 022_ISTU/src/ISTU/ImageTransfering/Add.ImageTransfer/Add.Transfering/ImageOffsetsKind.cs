@@ -1,0 +1,8 @@
+namespace Add.Transfering
+{
+    public enum ImageOffsetsKind
+    {
+        Body,
+        FileName
+    }
+}

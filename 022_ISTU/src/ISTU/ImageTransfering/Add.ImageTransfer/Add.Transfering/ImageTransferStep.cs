@@ -1,0 +1,16 @@
+namespace Add.Transfering
+{
+    public enum ImageTransferStep : byte
+    {
+        Stopped = 0,
+        GetImageBlockSize,
+        InitiateImageTransfer, //<! -часть GENTRAL инициализация 
+        TransferImageBlocks,   //<! -часть GENTRAL передача блоков
+        CheckCompletenessBroadcast, //<! -часть GENTRAL проверка нет ли пустых блоков (на случай широковещания)
+        CheckCompleteness, //<! -часть GENTRAL проверка нет ли пустых блоков 
+        VerifyImage, //<! -часть GENTRAL проверка целостности образа
+        CheckImageBeforeActivation,
+        ActivateImage,
+        ImageSheduledToActivate
+    }
+}

@@ -1,0 +1,11 @@
+namespace Add.Transfering
+{
+    public enum ImageType : int
+    {
+        Unsupported = 0,//!< неизвестный образ
+        PLM = 1, //!< plm образ
+        Host = 2,//!< образ хоста
+        USB = 3, //!< образ usb
+        GprsModem = 4//!< образ модема
+    }
+}

@@ -1,0 +1,7 @@
+namespace Add.Interfaces
+{
+	public interface IDBConnection
+	{
+	    string ToString();
+	}
+}

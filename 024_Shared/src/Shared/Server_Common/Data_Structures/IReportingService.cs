@@ -1,0 +1,9 @@
+using System;
+
+namespace Add.Interfaces
+{
+	public interface IReportingService: IUniqueService
+	{
+		Uri ReportsUri { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace Add.Interfaces
+{
+	public interface IUniqueService
+	{
+		string UniqueID { get; }
+	}
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Xml.Serialization;
+
+namespace Add.Tariff
+{
+    [Serializable]
+    public class Special_days_table
+    {
+        ///<summary>
+        ///SpecialDaysTable ::= SEQUENCE OF SpecDayEntry
+        ///</summary>
+        [XmlAttribute] 
+        public Spec_day_entry[] entries;
+
+        public Special_days_table()
+        {
+        }
+    }
+}

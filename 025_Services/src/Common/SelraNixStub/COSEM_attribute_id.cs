@@ -1,0 +1,7 @@
+namespace SelraNixStub
+{
+    public enum COSEM_attribute_id
+    {
+        Data = 2
+    }
+}

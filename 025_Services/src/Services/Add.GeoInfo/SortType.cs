@@ -1,0 +1,10 @@
+namespace Add.GeoInfo
+{
+    public enum SortType
+    {
+        Name,
+        Type,
+        Hint,
+        Date
+    }
+}

@@ -1,0 +1,25 @@
+namespace Add.IDevCfg
+{
+    using System;
+
+    using System.Xml.Serialization;
+
+    /// <summary>
+    /// The config list
+    /// </summary>
+    [Serializable]
+    public struct ConfigList
+    {
+        /// <summary>
+        /// Тип устройства
+        /// </summary>
+        [XmlAttribute]
+        public Add.DevTypeRef.DevType DeviceType;
+
+        /// <summary>
+        /// Массив конфигураций
+        /// </summary>
+        [XmlArray]
+        public Add.Interfaces.TCfg[] Configs;
+    }
+}

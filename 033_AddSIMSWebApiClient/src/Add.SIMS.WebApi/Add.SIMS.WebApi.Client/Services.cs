@@ -1,0 +1,12 @@
+using Add.Interfaces.Windows;
+
+namespace Add.SIMS.WebApi.Client
+{
+    static class Services
+    {
+        public static Configuration Configuration;
+        public static IFrameWork FrameWork;
+        public static ILog Logger;
+        public static WebApiSecurityContextProviderProxy WebApiSecurityContextProviderProxy;
+    }
+}
