@@ -15,7 +15,7 @@ namespace Add.FrameWork
 	using Interfaces.Windows;
 	using Lng;
 	using PlugIn;
-	using DC;
+	using DorlaNex;
 
     public class FrameworkConsoleHost: IFrameWork
 	{
@@ -29,7 +29,7 @@ namespace Add.FrameWork
 		}
 
 		internal static string ApplicationName = Path.GetFileNameWithoutExtension(Application.ExecutablePath);
-		internal static string LogName = string.Concat(@"LOG\", ApplicationName, ".log");
+		internal static string LogName = Path.Combine("LOG", ApplicationName + ".log");
 		internal static string ApplicationPath = Application.StartupPath;
 		internal static string PluginPath = string.Empty;
 		internal static bool AllowToLoadAndSaveSettings;

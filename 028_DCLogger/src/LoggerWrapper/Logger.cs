@@ -9,6 +9,11 @@ namespace Add.LoggerWrapper
         private readonly ILog _logger;
         private readonly string _moduleName = string.Empty;
 
+        public Logger(ILog log)
+            : this(log, null)
+        {
+        }
+
         public Logger(ILog log, string moduleName)
         {
             if (!string.IsNullOrEmpty(moduleName))

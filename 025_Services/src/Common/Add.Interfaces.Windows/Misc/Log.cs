@@ -65,6 +65,26 @@ namespace Add.Interfaces.Windows
 			/// Informational message.
 			/// </summary>
 			Info    = 6,
+			/// <summary>
+			/// Debug message.
+			/// </summary>
+			Debug   = 7,
+			/// <summary>
+			/// Release message.
+			/// </summary>
+			Release = 8,
+			/// <summary>
+			/// Important message.
+			/// </summary>
+			Important = 9,
+			/// <summary>
+			/// Message sent to the meter.
+			/// </summary>
+			Send    = Out,
+			/// <summary>
+			/// Message received from the meter.
+			/// </summary>
+			Receive = In,
 		}
 
 		#endregion ---------------------------------------------------------------
@@ -379,7 +399,7 @@ namespace Add.Interfaces.Windows
 				_Msg.Id   = Id;
 				_Msg.Type = Type;
 				_Msg.Attachments.Count = 0;
-				_Msg.Attachments.Array = System.Runtime.InteropServices.Marshal.AllocHGlobal( MaxAttachments * System.Runtime.InteropServices.Marshal.SizeOf( typeof( Int32 ) ) );
+				_Msg.Attachments.Array = System.Runtime.InteropServices.Marshal.AllocHGlobal( MaxAttachments * IntPtr.Size );
 			}
 
 			/// <summary>
@@ -579,7 +599,7 @@ namespace Add.Interfaces.Windows
 					String[] s = new String[ _Msg.Attachments.Count ];
 					for( int i = 0; i < _Msg.Attachments.Count; ++ i )
 					{
-						IntPtr p = new IntPtr( System.Runtime.InteropServices.Marshal.ReadInt32( _Msg.Attachments.Array, i * System.Runtime.InteropServices.Marshal.SizeOf( typeof( Int32 ) ) ) );
+						IntPtr p = System.Runtime.InteropServices.Marshal.ReadIntPtr( _Msg.Attachments.Array, i * IntPtr.Size );
 						MsgAttachment a = (MsgAttachment) ptr_to_struct( p, typeof( MsgAttachment ) );
 
 						switch( a.Type )
@@ -651,13 +671,13 @@ namespace Add.Interfaces.Windows
 
             private void add_ptr(IntPtr P)
             {
-                System.Runtime.InteropServices.Marshal.WriteInt32(_Msg.Attachments.Array, _Msg.Attachments.Count * System.Runtime.InteropServices.Marshal.SizeOf(typeof(Int32)), P.ToInt32());
+                System.Runtime.InteropServices.Marshal.WriteIntPtr(_Msg.Attachments.Array, _Msg.Attachments.Count * IntPtr.Size, P);
                 ++_Msg.Attachments.Count;
             }
 
 			private IntPtr get_ptr( int I )
 			{
-                return new IntPtr(System.Runtime.InteropServices.Marshal.ReadInt32(_Msg.Attachments.Array, I * System.Runtime.InteropServices.Marshal.SizeOf(typeof(Int32))));
+                return System.Runtime.InteropServices.Marshal.ReadIntPtr(_Msg.Attachments.Array, I * IntPtr.Size);
 			}
 
 			#endregion -----------------------------------------------------------
