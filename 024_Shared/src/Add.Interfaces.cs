@@ -752,6 +752,7 @@ namespace Add.MELTARIX
 	[Flags]
 	public enum Months : int
 	{
+		None	= 0,
 		Jan	= 0x0000001,
 		Feb	= 0x0000002,
 		Mar	= 0x0000004,
@@ -1473,6 +1474,7 @@ namespace Add.Interfaces
     public enum AuthenticationType
     {
         UserPassword = 0,
+        SqlServer = UserPassword,
         Windows = 1
     }
 

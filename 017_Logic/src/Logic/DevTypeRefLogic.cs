@@ -555,7 +555,7 @@ namespace Add.DevTypeRef.Logic
       for (int i = 0; i < profiles.Length; i++)
       {
         var obj = profiles[i];
-        result[i] = ProfileKind.GENERAL; // default value
+        result[i] = ProfileKind.Periodical; // default value
         foreach (var devType in devTypes)
         {
           if (CheckCosemObject(devType, obj.class_id, obj.ln))

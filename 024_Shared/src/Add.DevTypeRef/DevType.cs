@@ -55,14 +55,6 @@ namespace Add.DevTypeRef
         /// </summary>
         public static DevType MakeV7DevTypeFromPassport(string producer, byte[] passport)
         {
-            if (passport == null)
-            {
-                throw new ArgumentNullException("passport");
-            }
-            if (passport.Length != 30)
-            {
-                throw new ArgumentException("Invalid passport length (expected 30 bytes)", "passport");
-            }
             return new DevType(producer, BitConverter.ToUInt16(passport, 3), passport[5], passport[28], 0, null, 0);
         }
 

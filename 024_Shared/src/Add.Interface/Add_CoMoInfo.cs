@@ -162,7 +162,7 @@ namespace Add.DevTypeRef
             switch (_devType)
             {
                 case (ushort)HardwareType.ASAS:
-                    switch (_hardVer)
+                    switch ((ushort)_hardVer)
                     {
                         case (ushort)HardwareVer.Som1a01: //1
                             strHW = "SOM1a-01";
@@ -215,7 +215,7 @@ namespace Add.DevTypeRef
                     }
                     break;
                 case (ushort)HardwareType.I650:
-                    switch (_hardVer)
+                    switch ((ushort)_hardVer)
                     {
                         case (ushort)HardwareVer.Som2m: //1
                             strHW = "SOM2m";

@@ -633,8 +633,7 @@ namespace Add.DevTypeRef.Logic
                     // в одном месте их может читать клиент, а в другом - ставить)
                     if (!(ai.BitField == null
                           || ai.BitField.Length == 0
-                          || ai.Access == AccessFlag.Write
-                          || ai.Access == AccessFlag.AccWrite
+                          || ai.Access == AccessFlag.W
                           )
                         )
                     {

@@ -241,7 +241,7 @@ namespace Add.DevTypeRef.ConstraintParser
         { 
             if( curDataDescrIdx>=dataDescr.Length) return false;
             DataDescrItem dd = dataDescr[curDataDescrIdx++];
-            if (dd.type == TAG.NULL || dd.type == TAG.DONT_CARE) return true;
+            if (dd.type == TAG.NULL_DATA || dd.type == TAG.DONT_CARE) return true;
             if (((int)data.CosemTag) != ((int)dd.type)) return false;
 
             Object val;

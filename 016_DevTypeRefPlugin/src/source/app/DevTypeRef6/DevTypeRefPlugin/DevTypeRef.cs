@@ -111,7 +111,7 @@ namespace Add.DevTypeRef
             }
         }
 
-        public DevTypeRef() : base() { }
+        public DevTypeRef() : base(null, null) { }
 
         private bool CreateNecessaryDirectories(string xmlPath, string userXmlPath, IFrameWork frameWork)
         {

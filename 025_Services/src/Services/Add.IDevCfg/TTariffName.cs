@@ -1,0 +1,12 @@
+namespace Add.IDevCfg
+{
+    using System;
+
+    /// <summary>
+    /// TTariffName of the device configuration service (IServiceDevConfig).
+    /// </summary>
+    [Serializable]
+    public struct TTariffName
+    {
+    }
+}
