@@ -1,6 +1,6 @@
 // Namespaces that the using lines of the shared interfaces name (Add.Interfaces.cs, DeviceData.cs,
-// ControlPointsData.cs, IPiiGABManager.cs, Template.cs, TemplateParameter.cs) and from which they
-// take no type.
+// ControlPointsData.cs, IPiiGABManager.cs, Template.cs, TemplateParameter.cs, QueryPlan.cs) and from
+// which they take no type.
 
 namespace Add.Database
 {
@@ -19,5 +19,9 @@ namespace AXDR2.Serialization
 }
 
 namespace Add.Export.Remoting
+{
+}
+
+namespace Add.MELTARIX.COSEM
 {
 }
