@@ -45,7 +45,7 @@ namespace SelraNix
 		{
 			_dataTagToStringDictionary = new Dictionary<Data.Tag, string>()
 			{
-				{	Data.Tag.Null, 				"N" 		},
+				{	Data.Tag.NullData,			"N" 		},
 				{	Data.Tag.Array, 			"A" 		},
 				{	Data.Tag.Structure, 		"S" 		},
 				{	Data.Tag.Boolean, 			"B" 		},

@@ -106,7 +106,24 @@ namespace SelraNix
         GeneralDedCiphering     = 0xdc,
         GeneralCiphering        = 0xdd,
         GeneralSigning          = 0xdf,
-        GeneralBlockTransfer    = 0xe0
+        GeneralBlockTransfer    = 0xe0,
+        /* the same APDUs under other names */
+        Unknown                 = Undefined,
+        Aarq                    = aarq,
+        AARQ                    = aarq,
+        InitialisationRequest   = aarq,
+        ConfirmedServiceResponseApdu = aare,
+        OpenResponse            = aare,
+        InitialisationResponse  = aare,
+        Rlrq                    = rlrq,
+        RLRQ                    = rlrq,
+        ReleaseRequest          = rlrq,
+        TerminationRequest      = rlrq,
+        ReleaseResponse         = rlre,
+        TerminationResponse     = rlre,
+        GlobalInitiateResponse  = GloInitiateResponse,
+        EventNotificationResponseAPDU = EventNotificationRequest,
+        ErrorResponse           = ExceptionResponse
     }
     /// <summary>
     ///   Result of a data access (get, set or action).
@@ -151,6 +168,16 @@ namespace SelraNix
         ExceptionResponse               = 185,
         RequestRejected                 = 186,
         DcuNotExists                    = 187,  //获取异常响应时出错，即链路上无设备（程序用）
-        OtherReason                     = 250
+        BufferOverflow                  = 188,  //block transfer: the block does not fit the buffer (program use)
+        WriteBlockUnknown               = 189,  //block transfer: the written block is not known (program use)
+        BlockRetry                      = 190,  //block transfer: the block must be sent again (program use)
+        OtherReason                     = 250,
+        /* the same results under other names */
+        SUCCESS                         = Success,
+        success                         = Success,
+        read_write_denied               = ReadWriteDenied,
+        scope_of_access_violated        = ScopeOfAccessViolated,
+        WriteBlockUnavaliable           = DataBlockUnavailable,
+        BlockNumberInvalid              = DataBlockNumberInvalid
     }
 }

@@ -16,6 +16,10 @@ namespace SelraNix
         /// <summary>
         /// RejectedTransient
         /// </summary>
-        RejectedTransient = 0x02
+        RejectedTransient = 0x02,
+        /// <summary>
+        /// Rejected
+        /// </summary>
+        Rejected = RejectedPermanent
     }
 }

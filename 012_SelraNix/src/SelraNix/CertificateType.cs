@@ -20,6 +20,10 @@ namespace SelraNix
         /// <summary>
         /// Other key
         /// </summary>
-        Other = 3
+        Other = 3,
+        /// <summary>
+        /// Digital signature key
+        /// </summary>
+        Digital = DigitalSignature
     }
 }

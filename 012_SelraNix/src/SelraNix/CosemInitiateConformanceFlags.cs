@@ -6,6 +6,7 @@ namespace SelraNix
     [System.Flags]
     public enum CosemInitiateConformanceFlags
     {
+        None                       = 0x00000000,
         /*3-byte bit string*/
         ReservedZero               = 0x00800000, //0:  reserved-zero 保留   bit-23
         GeneralProtection          = 0x00400000, //1:  general-protection 一般防护  bit-22
@@ -34,6 +35,7 @@ namespace SelraNix
         ReadWrite                  = Read | Write,
         Attribute0SupportedGetSet  = Attribute0SupportedWithSet | Attribute0SupportedWithGet,
         BlockTransferFull          = BlockTransferWithGetOrRead | BlockTransferWithSetOrWrite | BlockTransferWithAction,
-        GetSetAction               = Action | Set | Get
+        GetSetAction               = Action | Set | Get,
+        General_Ciphering          = GeneralProtection
     }
 }

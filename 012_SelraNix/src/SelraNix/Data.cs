@@ -16,6 +16,7 @@ namespace SelraNix
         [Flags]
         public enum CodeOptions
         {
+            None = 0x00,
             EncodeDateAsOctetString = 0x01,
             EncodeTimeAsOctetString = 0x02,
             EncodeDateTimeAsOctetString = 0x04, 
@@ -2458,7 +2459,16 @@ namespace SelraNix
             UtcDateTime40 = 177,
             Long40 = 178,
             Long40Unsigned = 179,
-            DontCare = 255
+            DontCare = 255,
+            // the same tags under their ASN.1 names
+            array = Array,
+            structure = Structure,
+            double_long_unsigned = DoubleLongUnsigned,
+            octet_string = OctetString,
+            integer = Integer,
+            long_unsigned = LongUnsigned,
+            date = Date,
+            time = Time
         }
 
         public enum Type : byte

@@ -7,6 +7,10 @@ namespace SelraNix
     public enum DateTimeConvertOptions
     {
         /// <summary>
+        /// No option
+        /// </summary>
+        None = 0x00,
+        /// <summary>
         /// Ignore Hundredths
         /// </summary>
         IgnoreHundredths = 0x01,

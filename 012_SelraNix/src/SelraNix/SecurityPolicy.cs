@@ -80,6 +80,21 @@ namespace SelraNix
         /// <summary>
         /// EncryptionMask
         /// </summary>
-        EncryptionMask               = 0x4A  // EncryptionRequestMask + EncryptionResponseMask
+        EncryptionMask               = 0x4A, // EncryptionRequestMask + EncryptionResponseMask
+
+        /* the same policies under other names */
+        None                         = NotImposed,
+        Nothing                      = NotImposed,
+        NoSecurity                   = NotImposed,
+        Authenticated                = AuthenticationOnly,
+        AuthenticatedOnly            = AuthenticationOnly,
+        Encrypted                    = EncryptionOnly,
+        EncryptedOnly                = EncryptionOnly,
+        RequestConfidentialityProtected = EncryptedRequest,
+        ResponseConfidentialityProtected = EncryptedResponse,
+        RequestConfidentialityAndRequestAuthenticationProtected = EncryptedRequest | AuthenticatedRequest,
+        ResponseConfidentialityAndResponseAuthenticationProtected = EncryptedResponse | AuthenticatedResponse,
+        RequestConfidentialityAndRequestAuthenticationProtectedWithResponseAuthenticationVerification = EncryptedRequest | AuthenticatedRequest | AuthenticatedResponse,
+        ResponseConfidentialityAndResponseAuthenticationProtectedWithResponseAuthenticationVerification = EncryptedResponse | AuthenticatedResponse | AuthenticatedRequest
     }
 }

@@ -79,7 +79,7 @@ namespace SelraNix
 			_tag = Tag.ReadDataBlockAccess;
 			_variableName = 0;
 			_selector = 0;
-			_parameter = new Data(Data.Tag.OCTET_STRING, (object)rda.RawData);
+			_parameter = new Data(Data.Tag.OctetString, (object)rda.RawData);
 			_blockNumber = rda.BlockNumber;
 			_isLastBlock = rda.LastBlock;
 		}
@@ -89,7 +89,7 @@ namespace SelraNix
 			_tag = Tag.WriteDataBlockAccess;
 			_variableName = 0;
 			_selector = 0;
-			_parameter = new Data(Data.Tag.DONT_CARE);
+			_parameter = new Data(Data.Tag.DontCare);
 			_blockNumber = wda.BlockNumber;
 			_isLastBlock = wda.LastBlock;
 		}
@@ -165,7 +165,7 @@ namespace SelraNix
 				CheckTag(Tag.ReadDataBlockAccess);
 				_isLastBlock = value.LastBlock;
 				_blockNumber = value.BlockNumber;
-				_parameter = new Data(Data.Tag.OCTET_STRING, (object)value.RawData);
+				_parameter = new Data(Data.Tag.OctetString, (object)value.RawData);
 			}
 		}
 

@@ -360,3 +360,7 @@ return sq;
 
 }
 }
+
+namespace AXDR2.Serialization
+{
+}

@@ -87,139 +87,139 @@ namespace SelraNix
 
         case ApduType.GloInitiateRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloInitiateRequestApdu(apdu);
           }
 
         case ApduType.GloReadRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloReadRequestApdu(apdu);
           }
 
         case ApduType.GloWriteRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloWriteRequestApdu(apdu);
           }
 
         case ApduType.GloInitiateResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloInitiateResponseApdu(apdu);
           }
 
         case ApduType.GloReadResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloReadResponseApdu(apdu);
           }
 
         case ApduType.GloWriteResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloWriteResponseApdu(apdu);
           }
 
         case ApduType.GloConfirmedServiceError:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloConfirmedServiceErrorApdu(apdu);
           }
 
         case ApduType.GloUnconfirmedWriteRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloUnconfirmedWriteRequestApdu(apdu);
           }
 
         case ApduType.GloInformationReportRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloInformationReportRequestApdu(apdu);
           }
 
         case ApduType.GloGetRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloGetRequestApdu(apdu);
           }
 
         case ApduType.GloSetRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloSetRequestApdu(apdu);
           }
 
         case ApduType.GloEventNotificationRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloEventNotificationRequestApdu(apdu);
           }
 
         case ApduType.GloActionRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloActionRequestApdu(apdu);
           }
 
         case ApduType.GloGetResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloGetResponseApdu(apdu);
           }
 
         case ApduType.GloSetResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloSetResponseApdu(apdu);
           }
 
         case ApduType.GloActionResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new GloActionResponseApdu(apdu);
           }
 
         case ApduType.DedGetRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new DedGetRequestApdu(apdu);
           }
 
         case ApduType.DedSetRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new DedSetRequestApdu(apdu);
           }
 
         case ApduType.DedEventNotificationRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new DedEventNotificationRequestApdu(apdu);
           }
 
         case ApduType.DedActionRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new DedActionRequestApdu(apdu);
           }
 
         case ApduType.DedGetResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new DedGetResponseApdu(apdu);
           }
 
         case ApduType.DedSetResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new DedSetResponseApdu(apdu);
           }
 
         case ApduType.DedActionResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(ref en);
             return new DedActionResponseApdu(apdu);
           }
 
@@ -324,139 +324,139 @@ namespace SelraNix
 
         case ApduType.GloInitiateRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloInitiateRequestApdu(apdu);
           }
 
         case ApduType.GloReadRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloReadRequestApdu(apdu);
           }
 
         case ApduType.GloWriteRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloWriteRequestApdu(apdu);
           }
 
         case ApduType.GloInitiateResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloInitiateResponseApdu(apdu);
           }
 
         case ApduType.GloReadResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloReadResponseApdu(apdu);
           }
 
         case ApduType.GloWriteResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloWriteResponseApdu(apdu);
           }
 
         case ApduType.GloConfirmedServiceError:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloConfirmedServiceErrorApdu(apdu);
           }
 
         case ApduType.GloUnconfirmedWriteRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloUnconfirmedWriteRequestApdu(apdu);
           }
 
         case ApduType.GloInformationReportRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloInformationReportRequestApdu(apdu);
           }
 
         case ApduType.GloGetRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloGetRequestApdu(apdu);
           }
 
         case ApduType.GloSetRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloSetRequestApdu(apdu);
           }
 
         case ApduType.GloEventNotificationRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloEventNotificationRequestApdu(apdu);
           }
 
         case ApduType.GloActionRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloActionRequestApdu(apdu);
           }
 
         case ApduType.GloGetResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloGetResponseApdu(apdu);
           }
 
         case ApduType.GloSetResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloSetResponseApdu(apdu);
           }
 
         case ApduType.GloActionResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new GloActionResponseApdu(apdu);
           }
 
         case ApduType.DedGetRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new DedGetRequestApdu(apdu);
           }
 
         case ApduType.DedSetRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new DedSetRequestApdu(apdu);
           }
 
         case ApduType.DedEventNotificationRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new DedEventNotificationRequestApdu(apdu);
           }
 
         case ApduType.DedActionRequest:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new DedActionRequestApdu(apdu);
           }
 
         case ApduType.DedGetResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new DedGetResponseApdu(apdu);
           }
 
         case ApduType.DedSetResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new DedSetResponseApdu(apdu);
           }
 
         case ApduType.DedActionResponse:
           {
-            CosemApduCiphered apdu = CosemApduCiphered.InternalDecodeMessage(stream);
+            List<byte> apdu = CosemApduCiphered.InternalDecodeMessage(stream);
             return new DedActionResponseApdu(apdu);
           }
 
@@ -709,6 +709,17 @@ namespace SelraNix
       {
         return Decode(ms);
       }
+    }
+
+    /// <summary>
+    /// Decodes apdu from specified buffer.
+    /// </summary>
+    /// <param name="data">The buffer to decode from.</param>
+    /// <returns>The decoded CosemApdu instance.</returns>
+    public static CosemApdu Decode(List<byte> data)
+    {
+      List<byte>.Enumerator en = data.GetEnumerator();
+      return Decode(ref en);
     }
 
     /// <summary>

@@ -37,7 +37,8 @@ namespace SelraNix
 		{
 			OperationNotPossible = 1,
 			ServiceNotSupported = 2,
-			OtherReason = 3
+			OtherReason = 3,
+			Ciphering = 5
 		}
 
 		#endregion //ServiceError
