@@ -38,7 +38,7 @@ namespace Add.Utilities
 			return ByteArrayToHexString(data, count, separator.HasValue ? Convert.ToString(separator.Value) : null);
 		}
 
-		public static string ByteArrayToHexString(byte[] data)
+		public static string ByteArrayToHexString(this byte[] data)
 		{
 			if (data == null)
 			{

@@ -14,6 +14,13 @@ namespace DorlaNex.Common.Types
         UnregisterDeviceOnRtr = 0x03,
         RegisterDevice = 0x04,
         CheckForAlarms = 0x05,
-        GetAlarmDevices = 0x06
+        GetAlarmDevices = 0x06,
+        RegisterNewLogicalDevice = RegisterDevice,
+        AbortDSAPDiscovery = AbortDiscovery
+    }
+
+    public enum DIClockObjectAttributes : sbyte
+    {
+        time = 0x02
     }
 }

@@ -74,6 +74,14 @@ namespace Add.Utilities
 		}
 
 		/// <summary>
+		/// Сравнение двух массивов по значениям
+		/// </summary>
+		public static bool CompareArray<T>(T[] firstArray, T[] secondArray)
+		{
+			return CompareByVal(firstArray, secondArray);
+		}
+
+		/// <summary>
 		/// Сравнение двух списков по ссылкам
 		/// </summary>
 		/// <param name="firstIList">Первый элемент, необходимый для сравнения</param>

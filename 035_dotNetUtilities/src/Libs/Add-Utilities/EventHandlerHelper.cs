@@ -2,6 +2,11 @@ using System;
 
 namespace Add.Utilities
 {
+	/// <summary>
+	/// Действие без параметров
+	/// </summary>
+	public delegate void ParametersLessAction();
+
 	public static class EventHandlerHelper
 	{
 		/// <summary>
