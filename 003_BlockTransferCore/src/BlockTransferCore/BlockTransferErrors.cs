@@ -16,5 +16,6 @@ namespace Add.BlockTransferCore
         MeterError,
         Timeout,
         ErrCountExcided,
+        OsIsNotWorking, // the transport channel below reported an error
     }
 }

@@ -116,13 +116,13 @@ namespace Add.DevTypeRef
         /// <param name="data">The Data object to convert.</param>
         public CoMoInfo(SelraNix.Data data)
         {
-            _devType = data.CosemTag == Cosem.Data.Tag.Array ? data.Array[0].LongUnsigned : data.Structure[0].LongUnsigned;
+            _devType = data.CosemTag == SelraNix.Data.Tag.Array ? data.Array[0].LongUnsigned : data.Structure[0].LongUnsigned;
             _serialNo = (uint)(data.CosemTag == SelraNix.Data.Tag.Array ? data.Array[1].DoubleLongUnsigned : data.Structure[1].DoubleLongUnsigned);
-            _softMajor = data.CosemTag == Cosem.Data.Tag.Array ? data.Array[2].Unsigned : data.Structure[2].Unsigned;
-            _softMinor = data.CosemTag == Cosem.Data.Tag.Array ? data.Array[3].Unsigned : data.Structure[3].Unsigned;
-            _softExtent = data.CosemTag == Cosem.Data.Tag.Array ? data.Array[4].Unsigned : data.Structure[4].Unsigned;
-            _softBuild = data.CosemTag == Cosem.Data.Tag.Array ? data.Array[5].Unsigned : data.Structure[5].Unsigned;
-            _hardVer = data.CosemTag == Cosem.Data.Tag.Array ? data.Array[6].Unsigned : data.Structure[6].Unsigned;
+            _softMajor = data.CosemTag == SelraNix.Data.Tag.Array ? data.Array[2].Unsigned : data.Structure[2].Unsigned;
+            _softMinor = data.CosemTag == SelraNix.Data.Tag.Array ? data.Array[3].Unsigned : data.Structure[3].Unsigned;
+            _softExtent = data.CosemTag == SelraNix.Data.Tag.Array ? data.Array[4].Unsigned : data.Structure[4].Unsigned;
+            _softBuild = data.CosemTag == SelraNix.Data.Tag.Array ? data.Array[5].Unsigned : data.Structure[5].Unsigned;
+            _hardVer = data.CosemTag == SelraNix.Data.Tag.Array ? data.Array[6].Unsigned : data.Structure[6].Unsigned;
         }
 
         /// <summary>

@@ -249,7 +249,7 @@ namespace Add.IDevCfg
         public string ConfigName;
         public Guid MessageId;
         public Cosem_Attribute_Descriptor_With_Selection Attribute;
-        public Cosem.Data Data;
+        public SelraNix.Data Data;
         public override bool Equals(object obj)
         {
             Cosem_Attribute_Descriptor_With_Selection at  = ((AttributeData)obj).Attribute;

@@ -100,7 +100,7 @@ namespace Add.Security.Dlms.ClientApplicationLayer
 
 		public static bool IsHlsAuthenticationActionRequest(CosemApdu apdu)
 		{
-			if (apdu.Type == CosemApduTags.Action_Request)
+			if (apdu.Type == ApduType.ActionRequest)
 			{
 				ActionRequestNormalApdu acrq = apdu as ActionRequestNormalApdu;
 				if (acrq != null && acrq.Method.Object.ClassId == 15 && EqualsHelper.CompareByVal(acrq.Method.Object.InstanceId, ASSOCIATION_LN_INSTANCE_ID) && acrq.Method.MethodId == 1)

@@ -95,7 +95,7 @@ namespace Add.BlockTransferCore.SSBT
         /// <param name="deviceAndClient">Адрес отправителя/получателя</param>
         /// <param name="invokeId">Идентификатор по запросу</param>
         /// <returns>Признак найденного сообщения</returns>
-        public bool IsExists(DeviceAndClient deviceAndClient, Cosem.InvokeIdAndPriority invokeId)
+        public bool IsExists(DeviceAndClient deviceAndClient, SelraNix.InvokeIdAndPriority invokeId)
         {
             lock (_storageLock)
             {
@@ -145,7 +145,7 @@ namespace Add.BlockTransferCore.SSBT
         /// </summary>
         /// <param name="deviceAndClient">Адрес отправителя/получателя</param>
         /// <param name="invokeId">Идентификатор по запросу</param>
-        public void RemoveMessage(DeviceAndClient deviceAndClient, Cosem.InvokeIdAndPriority invokeId)
+        public void RemoveMessage(DeviceAndClient deviceAndClient, SelraNix.InvokeIdAndPriority invokeId)
         {
             lock (_storageLock)
             {
@@ -191,7 +191,7 @@ namespace Add.BlockTransferCore.SSBT
         /// <param name="deviceAndClient">Адрес отправителя/получателя</param>
         /// <param name="invokeId">Идентификатор по запросу</param>
         /// <returns>Информация</returns>
-        public BlockTransferStorageItem GetMessage(DeviceAndClient deviceAndClient, Cosem.InvokeIdAndPriority invokeId)
+        public BlockTransferStorageItem GetMessage(DeviceAndClient deviceAndClient, SelraNix.InvokeIdAndPriority invokeId)
         {
             try
             {
@@ -256,7 +256,7 @@ namespace Add.BlockTransferCore.SSBT
         /// <param name="deviceAndClient">Адрес отправителя/получателя</param>
         /// <param name="invokeId">Идентификатор по запросу</param>
         /// <param name="item">Информация для записи</param>
-        public void SetMessage(DeviceAndClient deviceAndClient, Cosem.InvokeIdAndPriority invokeId,
+        public void SetMessage(DeviceAndClient deviceAndClient, SelraNix.InvokeIdAndPriority invokeId,
                                BlockTransferStorageItem item)
         {
             lock (_storageLock)

@@ -382,7 +382,7 @@ namespace Add.BlockTransferCore.SSBT
                 throw new BlockTransferBlockSizeException(maxBlockSize, firstApduSize);
 
             var rawData = new List<byte>();
-            if (apdu.InvocationParameter.CosemTag == CosemTag.NULL)
+            if (apdu.InvocationParameter.CosemTag == Data.Tag.NullData)
             {
                 // Set the indicator that the method has no parameters.
                 AxdrHelper.EncodeUInt8(0, rawData);
