@@ -11,3 +11,8 @@ namespace Add.SecureStorage
 		bool HasRecord(string recordName);
 	}
 }
+
+namespace Add.SecureStorage.Interface
+{
+	// Named by the using line of SecureStorage (030); ISecureStorage stands above, in Add.SecureStorage.
+}

@@ -3,6 +3,7 @@ namespace Add.SecureStorage
 	public enum SecureStorageMode
 	{
 		CommonApplicationData,
-		LocalApplicationData
+		LocalApplicationData,
+		User = LocalApplicationData
 	}
 }

@@ -12,5 +12,9 @@ namespace Add.Security.Dlms.ClientApplicationLayer
         WaitingForRLRE,
         RLREReceived,
         Opened,
+
+        Ready = Released,
+        Idle = Released,
+        Open = Opened,
     }
 }

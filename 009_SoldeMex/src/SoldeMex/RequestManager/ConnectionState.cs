@@ -13,6 +13,7 @@ namespace SoldeMex.RequestManager
         /// Transport is connecting.
         /// </summary>
         ConnectPending = 1,
+        Connecting = ConnectPending,
         /// <summary>
         /// Transport is connected.
         /// </summary>
