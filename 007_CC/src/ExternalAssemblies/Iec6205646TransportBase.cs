@@ -3,15 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using SelraNix;
-using SelraNix.Model;
 using Add.CsdModem;
 using Add.DevTypeRef;
 using Add.HDLC.DLLayerCore;
 using Add.InterfacesEx;
-using Add.Iec62056_21.TransportProtocol;
-using Add.Model;
 using Add.Utilities;
-using Add.Xmlitems;
 
 namespace SoldeMex.Iec6205646Transport
 {
@@ -34,15 +30,6 @@ namespace SoldeMex.Iec6205646Transport
 				return _dlLayer;
 			}
 		}
-
-		#region Класс TransportConfigBase ------------------------------------------------
-
-		public abstract class TransportConfigBase : TransportConfig
-		{
-
-		}
-
-		#endregion
 
 		public virtual string Name
 		{

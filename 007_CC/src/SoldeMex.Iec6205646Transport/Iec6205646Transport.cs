@@ -9,6 +9,7 @@ using SelraNix;
 using Add.Utilities;
 using Add.Iec62056_21.DirectLocalDataExchange;
 using Add.Interfaces;
+using Add.InterfacesEx;
 
 namespace SoldeMex.Iec6205646Transport
 {
@@ -315,7 +316,7 @@ namespace SoldeMex.Iec6205646Transport
 
         protected override void PhDataRequest(IList<byte> data)
         {
-            if (Iec21Wrapping == Iec21WrappingMode.Disabled || (Flags & Flag.NoIec21Wrapping) != 0)
+            if (Iec21Wrapping == Iec21WrappingMode.Disabled || (Flags & TransportFlags.NoIec21Wrapping) != 0)
             {
                 _serialPort.Write(data.ToArray(), 0, data.Count); //запись запроса
             }
@@ -331,7 +332,7 @@ namespace SoldeMex.Iec6205646Transport
 
         protected override bool AdvConnectSteps()
         {
-            if (Iec21Wrapping != Iec21WrappingMode.Disabled && (Flags & Flag.NoIec21Wrapping) == 0)
+            if (Iec21Wrapping != Iec21WrappingMode.Disabled && (Flags & TransportFlags.NoIec21Wrapping) == 0)
             {
                 if (!SetProtectonMode(Protection, Password))
                 {
@@ -489,7 +490,7 @@ namespace SoldeMex.Iec6205646Transport
 
         private void ProcessComPortData(byte[] data)
         {
-            if (Iec21Wrapping == Iec21WrappingMode.Disabled || (Flags & Flag.NoIec21Wrapping) != 0)
+            if (Iec21Wrapping == Iec21WrappingMode.Disabled || (Flags & TransportFlags.NoIec21Wrapping) != 0)
             {
                 PhDataIndication(data);
             }

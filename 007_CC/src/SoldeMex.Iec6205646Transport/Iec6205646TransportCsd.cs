@@ -111,7 +111,7 @@ namespace SoldeMex.Iec6205646Transport
             set { _dataTerminalReady = value; }
         }
 
-        private CsdModem.CsdModem _modem;
+        private CsdModem _modem;
 
         public override string Name
         {
@@ -123,7 +123,7 @@ namespace SoldeMex.Iec6205646Transport
         protected override bool PhConnect()
         {
             PhDisconnect();
-            _modem = new CsdModem.CsdModem(ComPort, this)
+            _modem = new CsdModem(ComPort, this)
                          {
                              ConnectTimeoutSc = ConnectTimeoutSc,
                              DisconnectTimeoutSc = DisconnectTimeoutSc,
@@ -153,6 +153,7 @@ namespace SoldeMex.Iec6205646Transport
                         result = false;
                         wait.Set();
                     });
+                wait.WaitOne();
                 return result;
             }
             catch (CsdModemException e)

@@ -66,7 +66,7 @@ namespace SoldeMex.Iec6205646Transport
 
         protected override void OnConnected()
         {
-            DoOnConnected(Mode == TransportMode.Server ? new OnConnectedEventArgs(Mode) : new OnConnectedEventArgs(DevTypeRef.DevType.NullValue));
+            DoOnConnected(Mode == TransportMode.Server ? new OnConnectedEventArgs(Mode) : new OnConnectedEventArgs(Add.DevTypeRef.DevType.NullValue));
         }
 
         protected string MsgIpConnection = " Connecting through IP";

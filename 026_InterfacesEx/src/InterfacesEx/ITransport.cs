@@ -7,8 +7,13 @@ namespace Add.InterfacesEx
 
 	public enum ResponseCode : byte {
 		Success = 0,
+		OK = Success,
+		Ok = Success,
 		TimeOut = 1,
-		Error = 2
+		Timeout = TimeOut,
+		TransportError = TimeOut,
+		Error = 2,
+		Failure = Error
 	}
 
 	public enum TransportError {
@@ -29,14 +34,20 @@ namespace Add.InterfacesEx
 	{
 		Client,
 		ListenerOnlyEvents,
-		Listener
+		Server = ListenerOnlyEvents,	// listens for the device's event notifications only
+		ReadOnly = ListenerOnlyEvents,
+		Listener,
+		Client_NiceLayer = Listener		// waits for the device to call in, then works as a client
 	}
 
 	[Flags]
 	public enum TransportFlags
 	{
 		Empty = 0,
-		ApplicationAssociationSupport = 1
+		ApplicationAssociationSupport = 1,
+		OpticHead = 2,
+		NoIec21Wrapping = 4,
+		Ciphered = 8
 	}
 
 	public delegate string FindPassword(byte clientId, string deviceID);
@@ -84,7 +95,8 @@ namespace Add.InterfacesEx
 
 	public enum DataKind {
 		Response,
-		AutoData
+		AutoData,
+		Notification = AutoData
 	}
 
 	public class OnConnectedEventArgs : EventArgs {

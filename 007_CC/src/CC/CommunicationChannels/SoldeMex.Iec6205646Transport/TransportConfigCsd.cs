@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Linq;
-using Add.Config;
 using Add.CsdModem;
 using Add.Utilities;
 

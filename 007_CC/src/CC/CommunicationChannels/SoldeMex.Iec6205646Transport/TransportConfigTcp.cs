@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Diagnostics.CodeAnalysis;
 using System.Net;
-using Add.Config;
 using Add.InterfacesEx;
 
 namespace SoldeMex.Iec6205646Transport
@@ -53,8 +52,6 @@ namespace SoldeMex.Iec6205646Transport
     /// <summary>
     /// Mode, if the client or server are expected to connect
     /// </summary>
-    TransportMode _mode;
-
     public TransportMode Mode
     {
       get { return _mode; }

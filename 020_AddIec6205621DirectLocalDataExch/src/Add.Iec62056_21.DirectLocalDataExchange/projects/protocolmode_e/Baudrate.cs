@@ -8,6 +8,8 @@ namespace Add.Iec62056_21.DirectLocalDataExchange
         Bd2400 = '3',
         Bd4800 = '4',
         Bd9600 = '5',
+        Baudrate_9600_bod = Bd9600,
+        Baudrate9600 = Bd9600,
         Bd19200 = '6',
         Bd38400 = '7',
         Bd57600 = '8',

@@ -16,6 +16,11 @@ namespace Add.HDLC.DLLayerCore
         NokRemote,
 
         /// <summary>
+        /// The remote device rejected the connection attempt (DM received).
+        /// </summary>
+        Nok = NokRemote,
+
+        /// <summary>
         /// Internal problem occured. The connection was not established.
         /// </summary>
         NokLocal,
@@ -65,7 +70,17 @@ namespace Add.HDLC.DLLayerCore
         /// <summary>
         /// The connection was ended locally by the physical layer.
         /// </summary>
-        LocalPhy
+        LocalPhy,
+
+        /// <summary>
+        /// The device answered out of sequence (N(R) error).
+        /// </summary>
+        ProtocolError,
+
+        /// <summary>
+        /// The device rejected a frame (FRMR received).
+        /// </summary>
+        InvalidFrameReceivedByDevice
     }
 
     /// <summary>
@@ -84,6 +99,11 @@ namespace Add.HDLC.DLLayerCore
         LlcError,
 
         /// <summary>
+        /// The LLC header of the response is not valid.
+        /// </summary>
+        LocalError = LlcError,
+
+        /// <summary>
         /// The query was not successfully completed due it was not possible to settle a response during defined time.
         /// </summary>
         Timeout,
@@ -91,7 +111,12 @@ namespace Add.HDLC.DLLayerCore
         /// <summary>
         /// The query was not successfully completed due to an internal error.
         /// </summary>
-        Error
+        Error,
+
+        /// <summary>
+        /// No result was received.
+        /// </summary>
+        ResultIsInvalid
     }
 
     public enum DataIndicationReason : byte
@@ -105,6 +130,11 @@ namespace Add.HDLC.DLLayerCore
         /// The data has the nature of an URC (unsolicited result code).
         /// </summary>
         EventReport,
+
+        /// <summary>
+        /// The data is a notification from the device (an event report).
+        /// </summary>
+        Notification = EventReport,
 
         /// <summary>
         /// The data has the nature of an Ping Message

@@ -7,6 +7,7 @@ namespace Add.HDLC.DLLayerCore
     internal enum HdlcFrameValidity
     {
         HeaderAndBody,
+        OK = HeaderAndBody,
         HeaderOnly,
         BadCrc,
         BadFormatType,
