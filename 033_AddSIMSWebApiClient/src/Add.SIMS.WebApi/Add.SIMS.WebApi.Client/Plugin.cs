@@ -31,6 +31,8 @@ namespace Add.SIMS.WebApi.Client
             Services.FrameWork = frameWork;
             Services.Logger = frameWork.GetLog(LOG_NAME);
             Services.WebApiSecurityContextProviderProxy = new WebApiSecurityContextProviderProxy();
+            Services.WebApiEventLogProviderProxy = new WebApiEventLogProviderProxy();
+            Services.WebApiHhuTasksProxy = new WebApiHhuTasksProxy();
             return PluginResult.OK;
         }
 
@@ -47,6 +49,31 @@ namespace Add.SIMS.WebApi.Client
         public SecurityContext GetContext(Session session, string ldn, byte clientId)
         {
             return Services.WebApiSecurityContextProviderProxy.GetContext(session, ldn, clientId);
+        }
+
+        public SecurityContext GetContext(string hhu, string ipAddress, string ldn, byte clientId)
+        {
+            return Services.WebApiSecurityContextProviderProxy.GetContext(hhu, ipAddress, ldn, clientId);
+        }
+
+        public void WriteEvent(string hhu, string ipAddress, HhuEvent evt)
+        {
+            Services.WebApiEventLogProviderProxy.WriteEvent(hhu, ipAddress, evt);
+        }
+
+        public HhuTasks GetHhuTasks(string hhu, string ipAddress)
+        {
+            return Services.WebApiHhuTasksProxy.GetHhuTasks(hhu, ipAddress);
+        }
+
+        public HhuTasks GetDeviceTasks(string hhu, string ipAddress, string ldn)
+        {
+            return Services.WebApiHhuTasksProxy.GetDeviceTasks(hhu, ipAddress, ldn);
+        }
+
+        public void SetTaskResult(string hhu, string ipAddress, HhuTaskResult taskResult)
+        {
+            Services.WebApiHhuTasksProxy.SetTaskResult(hhu, ipAddress, taskResult);
         }
 
         public SecurityContext GetContext(string ldn, byte clientId)
@@ -72,7 +99,7 @@ namespace Add.SIMS.WebApi.Client
             }
         }
 
-        private string GetIpAdress()
+        internal static string GetIpAdress()
         {
             var host = Dns.GetHostEntry(Dns.GetHostName());
             foreach (var ip in host.AddressList)

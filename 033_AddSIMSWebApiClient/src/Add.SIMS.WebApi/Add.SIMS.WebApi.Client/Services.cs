@@ -8,5 +8,7 @@ namespace Add.SIMS.WebApi.Client
         public static IFrameWork FrameWork;
         public static ILog Logger;
         public static WebApiSecurityContextProviderProxy WebApiSecurityContextProviderProxy;
+        public static WebApiEventLogProviderProxy WebApiEventLogProviderProxy;
+        public static WebApiHhuTasksProxy WebApiHhuTasksProxy;
     }
 }

@@ -89,7 +89,40 @@ namespace Add.SIMS.WebApi.Client
             MakeWebRequest(null, method, uriTemplate, args);
         }
 
+        /// <summary>
+        /// Makes a request of the contract's URI and reads its bare XML answer with the type's serializer.
+        /// </summary>
+        public T MakeBareWebRequest<T>(string method, string uri, XmlObjectSerializer serializer)
+        {
+            T result = default(T);
+            SendWebRequest(response =>
+            {
+                using (var responseStream = response.GetResponseStream())
+                {
+                    result = (T)serializer.ReadObject(responseStream);
+                }
+            }, method, uri, null);
+            return result;
+        }
+
+        /// <summary>
+        /// Makes a request of the contract's URI with a bare XML body written by the type's serializer.
+        /// </summary>
+        public void MakeBareWebRequest(string method, string uri, XmlObjectSerializer serializer, object body)
+        {
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, body);
+                SendWebRequest(null, method, uri, stream.ToArray());
+            }
+        }
+
         private void MakeWebRequest(Action<WebResponse> responseProcessor, string method, string uriTemplate, params object[] args)
+        {
+            SendWebRequest(responseProcessor, method, uriTemplate, args != null && args.Length > 0 ? Serialize(uriTemplate, args) : null);
+        }
+
+        private void SendWebRequest(Action<WebResponse> responseProcessor, string method, string uriTemplate, byte[] buffer)
         {
             try
             {
@@ -107,9 +140,8 @@ namespace Add.SIMS.WebApi.Client
                     request.ClientCertificates.Add(_clientCertificate);
                     request.PreAuthenticate = true;
                 }
-                if (args != null && args.Length > 0)
+                if (buffer != null)
                 {
-                    var buffer = Serialize(uriTemplate, args);
                     request.ContentLength = buffer.Length;
                     using (var stream = request.GetRequestStream())
                     {
