@@ -16,6 +16,8 @@ using Org.BouncyCastle.X509;
 using Add.CCService;
 using DorlaNex.Common.Types;
 using Add.SIMS.WebApi.Client;
+using ILogger = Add.Security.Dlms.ClientApplicationLayer.ILogger;
+using Conformance = SelraNix.CosemInitiateConformanceFlags;
 
 namespace SoldeMex.RequestManager
 {

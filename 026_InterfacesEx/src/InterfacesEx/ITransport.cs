@@ -22,7 +22,14 @@ namespace Add.InterfacesEx
 		Disabled,
 		Remote,
 		EnabledAuto,
-		EnabledSS1
+		EnabledSS1,
+		EnabledWithSecurityPolicy2,
+		EnabledWithoutCiphering,
+		// the request manager's names (009 RequestManager.Start) of the same kinds
+		ExpectedCiphered = Enabled,
+		ExpectedCipheredDatetimeFirmwareDeviceId = EnabledWithSecurityPolicy2,
+		ExpectedCipheredHls7 = EnabledSS1,
+		ExpectedNonCiphered = EnabledWithoutCiphering
 	}
 
 	public enum TransportMode

@@ -12,7 +12,8 @@ using SelraNix;
 using DorlaNex.Common.Types;
 using Add.Interfaces;
 using Add.Interfaces.Windows;
-using Add.Interfaces.Windows.Log;
+using static Add.Interfaces.Windows.Log;
+using Add.InterfacesEx;
 using Add.PlugIn;
 using Add.SIMS.WebApi.Client;
 using Add.Utilities;
@@ -1159,6 +1160,7 @@ namespace SoldeMex.ConsoleRequestManager
 					RequestParams requestParams = new RequestParams(false, req.IsBroadcast, !req.IsBroadcast);
 					
 					apdu = _fictiveObjectsProcessor.ProcessRequest(apdu, DeviceType);
+					_requests.UpdateTtd(DateTime.Now.AddSeconds(_transport.GetTimeout()));
 					_requestManager.SendRequest(apdu, requestParams);
 				}
 			}
@@ -1222,7 +1224,7 @@ namespace SoldeMex.ConsoleRequestManager
 		/// Получены автоматические данные.
 		/// </summary>
 		/// <param name="e">Аргументы события.</param>
-		private void RequestManagerAutoDataReceived(Security.Dlms.ClientApplicationLayer.ResponseArgs<int> e)
+		private void RequestManagerAutoDataReceived(Add.Security.Dlms.ClientApplicationLayer.ResponseArgs<int> e)
 		{
 			if (e.Response == null)
 			{
@@ -1244,7 +1246,7 @@ namespace SoldeMex.ConsoleRequestManager
 		/// Получены данные в ответ на запрос.
 		/// </summary>
 		/// <param name="e">Аргументы события.</param>
-		private void RequestManagerResponseReceived(Security.Dlms.ClientApplicationLayer.ResponseArgs<int> e)
+		private void RequestManagerResponseReceived(Add.Security.Dlms.ClientApplicationLayer.ResponseArgs<int> e)
 		{
 			if (e.Response == null)
 			{
@@ -1275,7 +1277,7 @@ namespace SoldeMex.ConsoleRequestManager
 		/// Получена ошибка в ответ на запрос.
 		/// </summary>
 		/// <param name="e">Аргументы события.</param>
-		private void RequestManagerErrorReceived(Security.Dlms.ClientApplicationLayer.ErrorArgs<int> e)
+		private void RequestManagerErrorReceived(Add.Security.Dlms.ClientApplicationLayer.ErrorArgs<int> e)
 		{
 			using (Message msg = new Message(0, MessageType.Error))
 			{
@@ -1424,9 +1426,9 @@ namespace SoldeMex.ConsoleRequestManager
 									securityPolicy,//Политика конфиденциальности
 									_clientId,//Client-ID
 									systemTitle,//System Title клиента
-									maxRecSize,//Параметры коммуникационного канала
+									RequestManager.SecurityContext.DEFAULT_SYSTEM_TITLE,//System Title сервера (узнаётся из имени логического устройства при подключении)
 									_globalUnicastKey,//Глобальный ключ для точек общего доступа
-									authenticationValue,//Шифрованная контрольная информация
+									authenticationValue,//Выделенный ключ (dedicated key) для Hls, Hls3, Hls4: случайный на каждое подключение
 									Config.ShowBroadcastKey ? _globalBroadcastKey : new byte[0],//Глобальный ключ для широковещательных точек общего доступа
 									_authenticationKey,//Ключ Аутентификации
 									_securityPassword,//Пароль для LLS

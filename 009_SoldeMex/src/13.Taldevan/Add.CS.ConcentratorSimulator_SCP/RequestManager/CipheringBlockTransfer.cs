@@ -4,6 +4,7 @@ using SelraNix;
 using Add.BlockTransferCore;
 using Add.BlockTransferCore.SSBT;
 using Add.Security.Dlms.ClientApplicationLayer;
+using Conformance = SelraNix.CosemInitiateConformanceFlags;
 
 namespace SoldeMex.RequestManager
 {
