@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
-using Add.Common.Types;
 using SelraNix;
 using DorlaNex.Common.Types;
 using Add.InterfacesEx;
@@ -43,13 +42,17 @@ namespace DorlaNex.Wrapper
 
             bool highPriority = priority >= CONFIG_HIGH_PRIORITY;
 
+            ulong reqId;
             lock (_syncRoot)
             {
-                ulong reqId = _devReqMngr.Send(reqData.ToArray(), highPriority, isBroadCast, this);
+                reqId = _devReqMngr.Send(reqData.ToArray(), highPriority, isBroadCast, this);
 
-                if (reqId != 0)
+                if (reqId != NOT_PROCESSED_REQUEST_ID)
                     _requestToTagMap.Add(reqId, tag);
             }
+
+            if (reqId == NOT_PROCESSED_REQUEST_ID)
+                RaiseOnError("Request is not processed: device is not connected");
         }
 
         private void RaiseOnResponse(CosemApdu apdu, int tag)

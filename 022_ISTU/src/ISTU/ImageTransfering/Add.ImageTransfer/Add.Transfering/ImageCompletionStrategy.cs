@@ -11,6 +11,10 @@ namespace Add.Transfering
         /// <summary>
         /// Определяет готовность по номеру первого непереданного блока
         /// </summary>
-        FirstNotTransferredBlock = 1
+        FirstNotTransferredBlock = 1,
+
+        TransferredBlocksStatus = TransferedBlocksStatus,
+        PreventDoubleTransfer = TransferedBlocksStatus,
+        ContinueAfterImageTransfered = FirstNotTransferredBlock
     }
 }

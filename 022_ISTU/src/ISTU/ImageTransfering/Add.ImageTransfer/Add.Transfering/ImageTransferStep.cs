@@ -11,6 +11,19 @@ namespace Add.Transfering
         VerifyImage, //<! -часть GENTRAL проверка целостности образа
         CheckImageBeforeActivation,
         ActivateImage,
-        ImageSheduledToActivate
+        ImageSheduledToActivate,
+        ClearStatus,
+        SwitchClock,
+        EraseImage,
+        RestartClock,
+        WaitImageActivateFinished,
+        FinishAfterError,
+
+        Start = Stopped, //<! передача не идёт (исходный шаг и шаг после завершения)
+        TransferImage = InitiateImageTransfer, //<! блоки передаются
+        TransferImageFinished = TransferImageBlocks, //<! все блоки переданы
+        CheckImage = VerifyImage,
+        PrepareForActivate = CheckImageBeforeActivation,
+        ImageTransferAndActivationFinishedSuccesfully = ActivateImage
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using Add.Utilities;
 namespace Add.Transfering
 {
     /// <summary>

@@ -1,3 +1,4 @@
+using Add.Utilities;
 namespace Add.Transfering
 {
     public class image_transfer_initiate
