@@ -273,6 +273,7 @@ namespace Add.ImageTransferCli.Logic
 
                     if (!ReadFile(filename, out crcimage.Image))
                     {
+                        _imageList.Clear();
                         return;
                     }
 
@@ -313,6 +314,7 @@ namespace Add.ImageTransferCli.Logic
             catch (Exception e)
             {
                 DoOnMessage(e.Message);
+                _imageList.Clear();
                 return;
             }
 
@@ -322,6 +324,7 @@ namespace Add.ImageTransferCli.Logic
                 if (DevType.NullValue.Equals(_devType))
                 {
                     DoOnMessage(_frameWork.GetLngString(SUBPARTITION_NAME, SUBPARTITION_NAME, "Device_type_is_null", "Device type is null!"));
+                    _imageList.Clear();
                     return;
                 }
 
@@ -331,6 +334,7 @@ namespace Add.ImageTransferCli.Logic
                     {
                         DoOnMessage(_frameWork.GetLngString(SUBPARTITION_NAME, SUBPARTITION_NAME, "Image_type_7004_is_valid_for_single_image_only",
                             "Image type 7004 is valid for single image only"));
+                        _imageList.Clear();
                         return;
                     }
                 }
@@ -339,6 +343,7 @@ namespace Add.ImageTransferCli.Logic
                 {
                     case ImageType.NotFound:     // Образ не определен
                         DoOnMessage(_frameWork.GetLngString(SUBPARTITION_NAME, SUBPARTITION_NAME, "Validate_Image_Identification_failed", "Validate Image Identification failed!"));
+                        _imageList.Clear();
                         break;
                     case ImageType.Passport:
                         _txtFile = Path.GetFileName(filePath);
@@ -430,6 +435,7 @@ namespace Add.ImageTransferCli.Logic
                 if (_imageIdents.Length > 1) // Для больше чем одного образа в IT без CheckImage не поддерживается
                 {
                         DoOnMessage(_frameWork.GetLngString(SUBPARTITION_NAME, SUBPARTITION_NAME, "IT_without_CheckImage_is_valid_for_single_image_only", "IT without CheckImage is valid for single image only"));
+                        _imageList.Clear();
                         return;
                 }
                 try
