@@ -7,8 +7,13 @@ namespace Add.InterfacesEx
 
 	public enum ResponseCode : byte {
 		Success = 0,
+		OK = Success,
+		Ok = Success,
 		TimeOut = 1,
-		Error = 2
+		Timeout = TimeOut,
+		TransportError = TimeOut,
+		Error = 2,
+		Failure = Error
 	}
 
 	public enum TransportError {
@@ -22,21 +27,34 @@ namespace Add.InterfacesEx
 		Disabled,
 		Remote,
 		EnabledAuto,
-		EnabledSS1
+		EnabledSS1,
+		EnabledWithSecurityPolicy2,
+		EnabledWithoutCiphering,
+		// the request manager's names (009 RequestManager.Start) of the same kinds
+		ExpectedCiphered = Enabled,
+		ExpectedCipheredDatetimeFirmwareDeviceId = EnabledWithSecurityPolicy2,
+		ExpectedCipheredHls7 = EnabledSS1,
+		ExpectedNonCiphered = EnabledWithoutCiphering
 	}
 
 	public enum TransportMode
 	{
 		Client,
 		ListenerOnlyEvents,
-		Listener
+		Server = ListenerOnlyEvents,	// listens for the device's event notifications only
+		ReadOnly = ListenerOnlyEvents,
+		Listener,
+		Client_NiceLayer = Listener		// waits for the device to call in, then works as a client
 	}
 
 	[Flags]
 	public enum TransportFlags
 	{
 		Empty = 0,
-		ApplicationAssociationSupport = 1
+		ApplicationAssociationSupport = 1,
+		OpticHead = 2,
+		NoIec21Wrapping = 4,
+		Ciphered = 8
 	}
 
 	public delegate string FindPassword(byte clientId, string deviceID);
@@ -84,7 +102,8 @@ namespace Add.InterfacesEx
 
 	public enum DataKind {
 		Response,
-		AutoData
+		AutoData,
+		Notification = AutoData
 	}
 
 	public class OnConnectedEventArgs : EventArgs {
