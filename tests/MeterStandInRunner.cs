@@ -35,7 +35,12 @@ namespace Add.Tests
 				RedirectStandardOutput = true,
 				RedirectStandardInput = true,
 			});
-			var first = _process.StandardOutput.ReadLine() ?? throw new InvalidOperationException("MeterStandIn did not start");
+			var first = _process.StandardOutput.ReadLine();
+			if (first == null || !first.StartsWith("listening on "))
+			{
+				Dispose();
+				throw new InvalidOperationException("MeterStandIn did not start: " + first);
+			}
 			Port = int.Parse(first.Split(':').Last());
 			new Thread(() =>
 			{
