@@ -18,9 +18,9 @@ namespace SelraNix
         /// </summary>
         Low            = 0x02,
         /// <summary>
-        /// High
+        /// High: the console's name (005 -RM:AL High) of high level security with GMAC
         /// </summary>
-        High           = 0x03,
+        High           = High5,
         /// <summary>
         /// HighId2
         /// </summary>
@@ -73,7 +73,7 @@ namespace SelraNix
         /* the same levels under other names */
         NoAuthenticationNoCiphering = Preestablished,
         ClientPreEstablished = Preestablished,
-        None = Lowest,
+        None = Preestablished,             // 009: no authentication and no policy - no association to open
         LowestLevelSecurity = Lowest,
         LowLevelSecurity = Low,
         ClientLowLevelSecurity = Low,

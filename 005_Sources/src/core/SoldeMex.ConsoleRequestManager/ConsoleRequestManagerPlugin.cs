@@ -1203,6 +1203,10 @@ namespace SoldeMex.ConsoleRequestManager
 			{
 				ConsoleMessage("Unknown device type");
 			}
+			else
+			{
+				ConsoleMessage(String.Format("Device type {0}", e.DeviceType));
+			}
 			_logger.WriteInfo(0, 0, "DeviceType {0}", e.DeviceType);
 			AXDR.CodeDateTimeAsOctetString = true;
 			CosemDateTime.UseCorrectDeviation = true;
