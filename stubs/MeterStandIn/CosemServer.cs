@@ -52,6 +52,8 @@ namespace MeterStandIn
 					_objects.Add(new DataObject(new byte[] { 0, b, 43, 1, e, 255 }, () => new Data(Data.Tag.DoubleLongUnsigned, _security.InvocationCounter(broadcast)), false));
 				}
 			_objects.Add(new AssociationLn(_security));
+			_objects.Add(new ImageTransferObject(settings));
+			_objects.Add(new ActivationSchedule());
 		}
 
 		private static Data Text(string value)
