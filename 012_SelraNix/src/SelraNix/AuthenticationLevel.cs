@@ -18,9 +18,9 @@ namespace SelraNix
         /// </summary>
         Low            = 0x02,
         /// <summary>
-        /// High: the console's name (005 -RM:AL High) of high level security with GMAC
+        /// High
         /// </summary>
-        High           = High5,
+        High           = 0x03,
         /// <summary>
         /// HighId2
         /// </summary>
@@ -42,9 +42,9 @@ namespace SelraNix
         /// </summary>
         Lowdk          = 0x08,
         /// <summary>
-        /// High5: HLS with GMAC (mechanism_id 5)
+        /// High5: HLS with GMAC (mechanism_id 5); the console's High (005 -RM:AL High)
         /// </summary>
-        High5          = 0x09,
+        High5          = High,
         /// <summary>
         /// HighMd5: HLS with MD5 (mechanism_id 3)
         /// </summary>
