@@ -11,8 +11,8 @@ namespace MeterStandIn
 	/// The meter's COSEM application layer: takes the APDUs that the link layers carry (one link per TCP
 	/// connection, all on this one meter) and answers them, decoded and encoded with SelraNix.
 	/// Association (AARQ -> AARE with an InitiateResponse, RLRQ -> RLRE) per client address, with the
-	/// security of MeterSecurity; GET, SET and ACTION on the objects of MeterObjects for an associated
-	/// client (answers no longer than both its and the client's max PDU size, else in blocks); other
+	/// security of MeterSecurity (the broadcast client 0x66 has a pre-established one); GET, SET and ACTION
+	/// on the objects of MeterObjects for an associated client (answers no longer than both its and the client's max PDU size, else in blocks); other
 	/// services are refused with an exception-response.
 	/// Settings: Conformance (0x001E1D: the services offered), MaxReceivePduSize (1024), the objects'
 	/// values: LogicalDeviceName (ADD0000012345678: 0.0.42.0.0.255, and the system title made of it),
@@ -23,6 +23,7 @@ namespace MeterStandIn
 	public sealed class CosemServer
 	{
 		private const ushort VaaNameLn = 0x0007;
+		private const int BroadcastClient = 0x66;  // its association is pre-established
 
 		private readonly object _lock = new object();
 		private readonly CosemInitiateConformanceFlags _conformance;
@@ -88,6 +89,11 @@ namespace MeterStandIn
 		{
 			lock (_lock)
 			{
+				if (client == BroadcastClient && _associated.Add(client))
+				{
+					_security.PreEstablish(client);
+					_maxPdu[client] = _maxReceivePduSize;
+				}
 				CosemApdu request;
 				try
 				{

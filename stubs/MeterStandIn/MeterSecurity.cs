@@ -145,6 +145,14 @@ namespace MeterStandIn
 			return sc == 0 ? response.ToList() : Protect(0x28, sc, _guk, response).ToList();
 		}
 
+		/// <summary>
+		/// A pre-established association (no AARQ) in the ciphered context; the client's system title unknown: zeros.
+		/// </summary>
+		public void PreEstablish(int client)
+		{
+			_sessions[client] = new Session { CipheredContext = true };
+		}
+
 		public void Release(int client)
 		{
 			_sessions.Remove(client);
