@@ -86,7 +86,7 @@ namespace Add.Tests
 				Assert.Contains("association of client 16 released", log);
 				Assert.Contains("<- DISC from client 16\n-> UA, disconnected\n<- SNRM from client 1\n", log.Replace("\r", ""));
 				Assert.Contains("client 1 associated", log);
-				Assert.Contains("<- DISC from client 1\nassociation of client 1 released\n-> UA, disconnected", log.Replace("\r", ""));
+				Assert.Contains("<- DISC from client 1\n-> UA, disconnected\nconnection closed\nassociation of client 1 released", log.Replace("\r", ""));
 			}
 		}
 

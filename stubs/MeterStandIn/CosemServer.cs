@@ -23,6 +23,7 @@ namespace MeterStandIn
 	public sealed class CosemServer
 	{
 		private const ushort VaaNameLn = 0x0007;
+		private const int BroadcastClient = 0x66;   // pre-established association: unconfirmed services without an AARQ
 
 		private readonly object _lock = new object();
 		private readonly CosemInitiateConformanceFlags _conformance;
@@ -38,6 +39,7 @@ namespace MeterStandIn
 			_maxReceivePduSize = (ushort)settings.Int("MaxReceivePduSize", 1024);
 			var ldn = settings.Text("LogicalDeviceName", "ADD0000012345678");
 			_security = new MeterSecurity(settings, SystemTitle.FromLDN(ldn).GetBytes());
+			_maxPdu[BroadcastClient] = _maxReceivePduSize;
 			var passport = settings.Text("Passport", "000000F20301000000000000000000000000000000000000000000000200");
 			_objects.Add(new DataObject(new byte[] { 0, 0, 42, 0, 0, 255 }, () => Text(ldn), false));
 			_objects.Add(new DataObject(new byte[] { 1, 0, 0, 2, 0, 255 }, () => Text(settings.Text("FirmwareVersion", "1.01")), false));
@@ -122,7 +124,7 @@ namespace MeterStandIn
 					Release(client);
 					response = new CosemReleaseResponseApdu(ReleaseResponseReason.Normal, null);
 				}
-				else if (request is CosemApduLn && _associated.Contains(client))
+				else if (request is CosemApduLn && (_associated.Contains(client) || client == BroadcastClient && !((CosemApduLn)request).InvokeIdAndPriority.IsConfirmed))
 				{
 					if (_security.HlsPending(client) && !IsHlsReply(request))
 						return Refuse(ExceptionResponseApdu.StateError.ServiceNotAllowed, ExceptionResponseApdu.ServiceError.OperationNotPossible);

@@ -9,8 +9,10 @@ namespace MeterStandIn
 	/// <summary>
 	/// The meter's HDLC data link layer (IEC 62056-46, frame format type 3) on one TCP connection:
 	/// SNRM/UA with the negotiated parameters, DISC/UA, RR, I-frames with N(S)/N(R), segmentation both
-	/// ways and the LLC header (E6 E6 00 in, E6 E7 00 out); frames with a bad HCS/FCS or for another
-	/// address are dropped, as a meter drops them.
+	/// ways and the LLC header (E6 E6 00 in, E6 E7 00 out), UI frames (unconfirmed: not answered); frames
+	/// with a bad HCS/FCS or for another address are dropped, as a meter drops them. A client's association
+	/// outlasts a DISC (the request manager goes over to the broadcast client and back) and ends with the
+	/// TCP connection.
 	/// Settings: LogicalAddress (1), PhysicalAddress (32), MaxInfoLengthTransmit/Receive (128),
 	/// WindowSizeTransmit/Receive (1).
 	/// </summary>
@@ -26,6 +28,7 @@ namespace MeterStandIn
 		private readonly int _maxTx, _maxRx, _windowTx, _windowRx;
 
 		private int? _client;           // the connected client (NRM), null when disconnected (NDM)
+		private readonly HashSet<int> _clients = new HashSet<int>();   // the clients that connected: their associations end with the link
 		private int _txMax, _rxMax;     // negotiated at SNRM
 		private byte _vs, _vr;          // V(S), V(R)
 		private readonly List<byte> _received = new List<byte>();   // segments of the APDU being received
@@ -71,8 +74,8 @@ namespace MeterStandIn
 			{
 			}
 			Program.Log("connection closed");
-			if (_client.HasValue)
-				_app.Release(_client.Value);
+			foreach (var client in _clients)
+				_app.Release(client);
 			_tcp.Close();
 		}
 
@@ -259,12 +262,14 @@ namespace MeterStandIn
 						break;
 					}
 					_client = null;
-					_app.Release(f.Source);
 					Send(Ua | PollFinal, null);
 					Program.Log("-> UA, disconnected");
 					break;
 				case Ui:
-					Program.Log("<- UI ignored");
+					// unconfirmed data (E6 E6 00 and an APDU): to the application layer, nothing is sent back
+					Program.Log("<- UI from client {0}", f.Source);
+					if (f.Info != null && f.Info.Length > 3 && f.Info[0] == 0xE6 && f.Info[1] == 0xE6 && f.Info[2] == 0x00)
+						_app.Handle(f.Source, f.Info.Skip(3).ToArray());
 					break;
 				default:
 					Program.Log("<- unknown control {0:X2}", f.Control);
@@ -310,6 +315,7 @@ namespace MeterStandIn
 			if (_client.HasValue)
 				_app.Release(f.Source);
 			_client = f.Source;
+			_clients.Add(f.Source);
 			_vs = _vr = 0;
 			_received.Clear();
 			_toSend.Clear();

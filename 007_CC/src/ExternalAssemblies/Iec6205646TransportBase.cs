@@ -14,7 +14,7 @@ namespace SoldeMex.Iec6205646Transport
 	/// <summary>
 	/// Протокол IEC 62056-46 (HDLC framing mechanism)
 	/// </summary>
-	public abstract partial class Iec6205646TransportBase : MarshalByRefObject, ITransportEx2, IMultiClientTransport
+	public abstract partial class Iec6205646TransportBase : MarshalByRefObject, ITransportEx, ITransportEx2, IMultiClientTransport
 	{
 		private readonly TimeSpan _changeClientPause = new TimeSpan(0, 0, 0, 2, 500);
 
@@ -120,9 +120,22 @@ namespace SoldeMex.Iec6205646Transport
 			{
 				_sendBuffer = data;
 				_sendPriority = priority;
+				_sendConfirmed = true;
 				_clientRequestIsPresent = true;
 				_pingNeedEvt.Reset();
 				_sendEvt.Set();
+			}
+		}
+
+		/// <summary>
+		/// Отправить данные; неподтверждаемые уходят UI-кадром без ожидания ответа
+		/// </summary>
+		public void Send(byte[] data, bool priority, bool isBroadcast, bool isConfirmed)
+		{
+			lock (_lock)
+			{
+				Send(data, priority);
+				_sendConfirmed = isConfirmed;
 			}
 		}
 
@@ -875,6 +888,7 @@ namespace SoldeMex.Iec6205646Transport
 			LogInfo("Send to device {0}", BitConverter.ToString(_sendBuffer));
 
 			bool priority;
+			bool confirmed;
 			byte[] buffer;
 			DlLayer dlLayer;
 
@@ -882,6 +896,7 @@ namespace SoldeMex.Iec6205646Transport
 			{
 				dlLayer = GetDlLayer();
 				priority = _sendPriority;
+				confirmed = _sendConfirmed;
 				buffer = _sendBuffer;
 				_sendBuffer = null;
 			}
@@ -895,6 +910,12 @@ namespace SoldeMex.Iec6205646Transport
 					string text = String.Format("Data to long. Max block size is {0} bytes", maxSize);
 
 					LogError(text);
+					OnReceived(new byte[0], priority, DataKind.Response);
+					return;
+				}
+				if (!confirmed)
+				{
+					dlLayer.UDataRequest(buffer);
 					OnReceived(new byte[0], priority, DataKind.Response);
 					return;
 				}
@@ -1159,6 +1180,7 @@ namespace SoldeMex.Iec6205646Transport
 
 		private byte[] _sendBuffer;
 		private bool _sendPriority;
+		private bool _sendConfirmed = true;
 
 		private DataIndicationResult _pingResult;
 

@@ -293,6 +293,12 @@ namespace Add.HDLC.DLLayerCore
                     this.SendUi(information);
                     return;
                 }
+                if (_state == DlLayerState.Connected)
+                {
+                    // unconfirmed data in NRM: a UI frame, no response awaited
+                    this.SendUi(LlcSublayerTools.Wrap(230, 230, default(byte), data));
+                    return;
+                }
             }
             LogError("Invalid state for U-DataRequest");
             InternalDoDataIndication(DataIndicationResult.Error, DataIndicationReason.EventReport, null);
