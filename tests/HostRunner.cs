@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 
 namespace Add.Tests
 {
@@ -48,6 +50,16 @@ namespace Add.Tests
 				}
 				return new HostResult(p.ExitCode, output + err.Result);
 			}
+		}
+
+		/// <summary>A TCP port on 127.0.0.1 that is free now.</summary>
+		public static int FreePort()
+		{
+			var l = new TcpListener(IPAddress.Loopback, 0);
+			l.Start();
+			var port = ((IPEndPoint)l.LocalEndpoint).Port;
+			l.Stop();
+			return port;
 		}
 
 		public string Log(string name = "FrameWorkCon") => File.ReadAllText(Path2("LOG", name + ".log"));

@@ -22,12 +22,13 @@ namespace Add.Tests
 		private readonly List<string> _log = new List<string>();
 
 		/// <param name="configure">changes a plugin's [Config] object before ConfigComplete</param>
-		public PluginLoader(string config = "FrameWorkCon.exe.cfg", Action<object> configure = null)
+		/// <param name="dllPath">loads only the plugin of that DllPath</param>
+		public PluginLoader(string config = "FrameWorkCon.exe.cfg", Action<object> configure = null, string dllPath = null)
 		{
 			PluginInfo[] infos;
 			using (var s = File.OpenRead(Path.Combine(HostRunner.ProductDir, config)))
 				infos = (PluginInfo[])new XmlSerializer(typeof(PluginInfo[])).Deserialize(s);
-			foreach (var info in infos)
+			foreach (var info in infos.Where(i => dllPath == null || i.DllPath == dllPath))
 			{
 				var plugin = (IPlugIn)Assembly.LoadFrom(Path.Combine(HostRunner.ProductDir, info.DllPath)).CreateInstance(info.PluginTypeName);
 				var member = plugin.GetType().GetField(info.CfgMemberName);

@@ -3,15 +3,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
-using System.Runtime.Remoting.Messaging;
-using System.Runtime.Remoting.Proxies;
 using System.Text;
-using System.Xml.Serialization;
 using Add.Interfaces;
 using Add.Interfaces.Windows;
-using Add.PlugIn;
 using Add.Security.Dlms.ClientApplicationLayer;
 using Add.SIMS.WebApi;
 using Add.SIMS.WebApi.Client;
@@ -45,22 +39,18 @@ namespace Add.Tests
 		[Fact]
 		public void CallsReportTheErrorWithTheStandInDown()
 		{
-			using (var h = new HostRunner())
-			{
-				var sims = LoadPlugin(h, FreePort());
-				var e = Assert.Throws<WebApiException>(() => sims.GetHhuTasks(Hhu, Ip));
-				Assert.IsType<WebException>(e.InnerException);
-				Assert.Throws<WebApiException>(() => sims.WriteEvent(Hhu, Ip, new HhuEvent { Action = ActionType.Get }));
-			}
+			var sims = LoadPlugin(HostRunner.FreePort());
+			var e = Assert.Throws<WebApiException>(() => sims.GetHhuTasks(Hhu, Ip));
+			Assert.IsType<WebException>(e.InnerException);
+			Assert.Throws<WebApiException>(() => sims.WriteEvent(Hhu, Ip, new HhuEvent { Action = ActionType.Get }));
 		}
 
 		[Fact]
 		public void GetContextAnswersTheMetersTheServerKnows()
 		{
-			using (var h = new HostRunner())
 			using (var standIn = new StandIn())
 			{
-				var sims = LoadPlugin(h, standIn.Port);
+				var sims = LoadPlugin(standIn.Port);
 				var c = sims.GetContext(Hhu, Ip, Meter, 1);
 				Assert.Equal(1, c.ClientId);
 				Assert.Equal(AuthenticationLevel.HighLevelSecurityGmac, c.AuthenticationLevel);
@@ -81,10 +71,9 @@ namespace Add.Tests
 		[Fact]
 		public void EventsTasksAndTaskResultsGoToTheServer()
 		{
-			using (var h = new HostRunner())
 			using (var standIn = new StandIn())
 			{
-				var sims = LoadPlugin(h, standIn.Port);
+				var sims = LoadPlugin(standIn.Port);
 				sims.WriteEvent(Hhu, Ip, new HhuEvent { PluginName = "RM", Ldn = Meter, Action = ActionType.Connect, Message = "associated" });
 				Assert.Equal(new long[] { 1, 2 }, sims.GetHhuTasks(Hhu, Ip).Tasks.Select(t => t.Id));
 				var task = sims.GetDeviceTasks(Hhu, Ip, "ADD0000000002").Tasks.Single();
@@ -101,13 +90,12 @@ namespace Add.Tests
 		[Fact]
 		public void EachCallSendsTheUriAndBodyOfItsContract()
 		{
-			using (var h = new HostRunner())
 			using (var listener = new HttpListener())
 			{
-				var port = FreePort();
+				var port = HostRunner.FreePort();
 				listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
 				listener.Start();
-				var sims = LoadPlugin(h, port);
+				var sims = LoadPlugin(port);
 				Func<Action, string> sent = call =>
 				{
 					string got = null;
@@ -138,51 +126,21 @@ namespace Add.Tests
 		}
 
 		/// <summary>Loads the plugin of the shipped config as the host does, its BaseUri on the port.</summary>
-		private static IWebApiService LoadPlugin(HostRunner h, int port)
+		private static IWebApiService LoadPlugin(int port)
 		{
-			PluginInfo info;
-			using (var f = File.OpenRead(h.Path2("FrameWorkCon.exe.cfg")))
-				info = ((PluginInfo[])new XmlSerializer(typeof(PluginInfo[])).Deserialize(f)).Single(p => p.DllPath == "Add.SIMS.WebApi.Client.dll");
-			var plugin = (IPlugIn)Assembly.LoadFrom(h.Path2(info.DllPath)).CreateInstance(info.PluginTypeName);
-			var member = plugin.GetType().GetField(info.CfgMemberName);
-			var cfg = new XmlSerializer(member.FieldType).Deserialize(new MemoryStream(info.CfgData));
-			Assert.Equal("http://127.0.0.1:8080", cfg.GetType().GetProperty("BaseUri").GetValue(cfg));
-			cfg.GetType().GetProperty("BaseUri").SetValue(cfg, "http://127.0.0.1:" + port);
-			member.SetValue(plugin, cfg);
-			plugin.ConfigComplete();
-			plugin.Init((IFrameWork)new Quiet(typeof(IFrameWork)).GetTransparentProxy(), new[] { plugin });
-			plugin.StartupComplete();
-			return (IWebApiService)plugin;
-		}
-
-		private static int FreePort()
-		{
-			var l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			var port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
-			return port;
+			return new PluginLoader(dllPath: "Add.SIMS.WebApi.Client.dll", configure: cfg =>
+			{
+				Assert.Equal("http://127.0.0.1:8080", cfg.GetType().GetProperty("BaseUri").GetValue(cfg));
+				cfg.GetType().GetProperty("BaseUri").SetValue(cfg, "http://127.0.0.1:" + port);
+			}).Get<IWebApiService>();
 		}
 
 		private static string Hex(System.Collections.Generic.IEnumerable<byte> b) => BitConverter.ToString(b.ToArray()).Replace("-", "");
 
-		/// <summary>A framework (and its logs) that does nothing: the plugin only asks it for a log.</summary>
-		private class Quiet : RealProxy
-		{
-			public Quiet(Type t) : base(t) { }
-
-			public override IMessage Invoke(IMessage msg)
-			{
-				var call = (IMethodCallMessage)msg;
-				var log = ((MethodInfo)call.MethodBase).ReturnType == typeof(ILog) ? new Quiet(typeof(ILog)).GetTransparentProxy() : null;
-				return new ReturnMessage(log, null, 0, call.LogicalCallContext, call);
-			}
-		}
-
 		/// <summary>mono SimsStandIn.exe PORT, stopped by closing its input.</summary>
 		private sealed class StandIn : IDisposable
 		{
-			public readonly int Port = FreePort();
+			public readonly int Port = HostRunner.FreePort();
 			private readonly Process _p;
 			private readonly StringBuilder _out = new StringBuilder();
 

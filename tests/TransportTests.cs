@@ -45,15 +45,6 @@ namespace Add.Tests
 			}
 		}
 
-		private static int FreePort()
-		{
-			var l = new TcpListener(IPAddress.Loopback, 0);
-			l.Start();
-			var port = ((IPEndPoint)l.LocalEndpoint).Port;
-			l.Stop();
-			return port;
-		}
-
 		[Fact]
 		public void TcpTransportConnectsAssociatesAndDisconnects()
 		{
@@ -97,7 +88,7 @@ namespace Add.Tests
 			var console = plugins.Get<IConsolePlugin>();
 			var t = (ITransport)console;
 			var events = new Events(t);
-			Assert.True(console.RunCommand("Port", new[] { FreePort().ToString() }, false));
+			Assert.True(console.RunCommand("Port", new[] { HostRunner.FreePort().ToString() }, false));
 			t.BeginConnect(TransportFlags.Empty);
 			Assert.True(events.Disconnected.WaitOne(20000));
 			Assert.Null(events.ConnectedArgs);
@@ -111,7 +102,7 @@ namespace Add.Tests
 			var console = plugins.Get<IConsolePlugin>();
 			var t = (ITransport)console;
 			var events = new Events(t);
-			var port = FreePort();
+			var port = HostRunner.FreePort();
 			Assert.True(console.RunCommand("Mode", new[] { "Server" }, false));
 			Assert.True(console.RunCommand("ListenerPort", new[] { port.ToString() }, false));
 			Assert.False(console.RunCommand("Mode", new[] { "Nothing" }, false));
