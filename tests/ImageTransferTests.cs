@@ -99,15 +99,15 @@ namespace Add.Tests
 			using (var meter = new MeterStandInRunner())
 			using (var h = new HostRunner())
 			{
-				var r = Run(h, meter, "-IT:CI", "-IT:Img", File(h, "image.bin", Fitting), "-IT:Run");
-				Assert.True(r.ExitCode == 0, r.ToString());
-				Assert.Contains(Activated(Fitting), meter.Output);
-
 				var other = ImageTransferRulesTests.Image(1000, 0, 1010, 3, 0, 0, 5);   // another sub type
-				r = Run(h, meter, "-IT:CI", "-IT:Img", File(h, "other.bin", other), "-IT:Run");
-				Assert.Equal(4, r.ExitCode);
+				var r = Run(h, meter, "-IT:CI", "-IT:Img", File(h, "image.bin", Fitting), "-IT:Run",
+					"-IT:Img", File(h, "other.bin", other), "-IT:Run");
+				Assert.True(r.ExitCode == 4, r.ToString());
 				Assert.Contains("Inappropriate 'other.bin' image!", r.Output);
-				Assert.DoesNotContain(Activated(other), meter.Output);
+				var log = meter.Output;
+				Assert.Contains(Activated(Fitting), log);
+				Assert.Equal(1, log.Split(new[] { "image activated" }, StringSplitOptions.None).Length - 1);   // the refused image does not send the previous one again
+				Assert.DoesNotContain(Activated(other), log);
 			}
 		}
 

@@ -138,6 +138,20 @@ namespace Add.Tests
 		}
 
 		[Fact]
+		public void HighLevelGmacWithoutAPolicyReadsTheFrameCounterForTheLevel()
+		{
+			using (var meter = new MeterStandInRunner("InvocationCounter = 7000", "GlobalUnicastKey = " + Guk, "AuthenticationKey = " + Ak))
+			using (var h = new HostRunner())
+			{
+				// the meter refuses an authenticated AARQ without sender-acse-requirements and a frame counter not above 7000
+				var r = Run(h, meter, "-RM:AL", "High", "-RM:GUK", Guk, "-RM:AK", Ak, "-RM:Connect", "-RM:Disconnect");
+				Assert.True(r.ExitCode == 0, r.ToString());
+				Assert.Contains("Security info received (7000, 0, ADD0000012345678)", r.Output);
+				Assert.Contains("client 1 authenticated (high level GMAC)", meter.Output);
+			}
+		}
+
+		[Fact]
 		public void ASendFromAnotherPluginIsAnsweredLongAnswersInBlocks()
 		{
 			using (var meter = new MeterStandInRunner("MaxReceivePduSize = 64"))

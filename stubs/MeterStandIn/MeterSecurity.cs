@@ -14,9 +14,10 @@ namespace MeterStandIn
 	/// <summary>
 	/// The meter's security (DLMS security suite 0, AES-GCM-128): who may associate and how - lowest level,
 	/// low level with the password it holds (Password, empty by default), high level GMAC with the keys it holds
-	/// (GlobalUnicastKey, GlobalBroadcastKey, AuthenticationKey: 16 bytes hex) -, the glo- and ded-ciphering
-	/// of the APDUs as its security policy asks (SecurityPolicy: SelraNix SecurityPolicy bits, in the
-	/// ciphered application context), and the frame counters: those it received last
+	/// (GlobalUnicastKey, GlobalBroadcastKey, AuthenticationKey: 16 bytes hex); a client other than the public and
+	/// the broadcast one at least LLS where a password is set, HLS GMAC in the ciphered context where a policy is -,
+	/// the glo- and ded-ciphering of the APDUs as its security policy asks (SecurityPolicy: SelraNix SecurityPolicy
+	/// bits, in the ciphered application context), and the frame counters: those it received last
 	/// (InvocationCounter, the value of its invocation counter objects 0.b.43.1.e.255) and its own.
 	/// </summary>
 	public sealed class MeterSecurity
@@ -26,6 +27,8 @@ namespace MeterStandIn
 		private const int MechanismLowest = 0;
 		private const int MechanismLow = 1;
 		private const int MechanismHighGmac = 5;
+		private const int PublicClient = 0x10;
+		private const int BroadcastClient = 0x66;
 
 		private sealed class Session
 		{
@@ -86,6 +89,15 @@ namespace MeterStandIn
 				session.ClientTitle = aarq.CallingAPTitle.ToArray();
 			refusal = AcseServiceUser.Null;
 			var mechanism = aarq.MechanismName.HasValue ? (int)aarq.MechanismName.Value.LastValue : MechanismLowest;
+			// the public and the broadcast client aside, a password asks for at least LLS, a security policy for HLS GMAC in the ciphered context
+			var required = client == PublicClient || client == BroadcastClient ? MechanismLowest
+				: _policy != 0 ? MechanismHighGmac : _password.Length > 0 ? MechanismLow : MechanismLowest;
+			if (mechanism < required || required == MechanismHighGmac && !session.CipheredContext)
+				refusal = AcseServiceUser.AuthenticationRequired;
+			else if (mechanism != MechanismLowest && (aarq.SenderAcseRequirements == null || !aarq.SenderAcseRequirements.FirstOrDefault()))
+				refusal = AcseServiceUser.AuthenticationMechanismNameRequired;   // authenticated without the authentication functional unit
+			if (refusal != AcseServiceUser.Null)
+				return null;
 			switch (mechanism)
 			{
 				case MechanismLowest:

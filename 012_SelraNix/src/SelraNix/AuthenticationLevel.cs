@@ -85,7 +85,6 @@ namespace SelraNix
         High4 = HighId2,
         Hls4 = HighId2,
         High6 = High5dk,
-        HighGmac = High5dk,
         HighLevelSecurityGMACwithoutClientChallenge = High5dk,
         HighLevelSecurityAuthenticationGMacCiphering = High5dk,
         highAES256 = High5dk,
@@ -108,8 +107,9 @@ namespace SelraNix
         HLS_GMAC = High5,
         Hls5DirectPskAuthentication = High5,
         Hls = High5,
+        HighGmac = High5,
+        highAES128 = High5,
         HLS_MD5 = HighMd5,
-        highAES128 = HighMd5,
         clientManagementAES = LowMD5
     }
     /// <summary>

@@ -113,7 +113,7 @@ namespace Add.Security.Dlms.ClientApplicationLayer
             var key = SecurityKeyInfo.GlobalUnicastKey;
             if (((securityContext.AuthenticationLevel == AuthenticationLevel.High6 ||
                   securityContext.AuthenticationLevel == AuthenticationLevel.HighEcdsa) && !CosemHelper.IsHlsAuthenticationActionRequest(apdu)) ||
-                (securityContext.AuthenticationLevel == AuthenticationLevel.HighGmac))
+                (securityContext.AuthenticationLevel == AuthenticationLevel.HighLevelSecurityAuthenticationGMacCiphering))
             {
                 key = SecurityKeyInfo.DedicatedUnicastKey;
             }
@@ -147,7 +147,7 @@ namespace Add.Security.Dlms.ClientApplicationLayer
 
             bool isHlsRequest = CosemHelper.IsHlsAuthenticationActionRequest(apdu);
 
-            if (this.IsAuthenticationLevelHigh5(securityContext) && isHlsRequest || securityContext.SecurityPolicy != SecurityPolicy.None)
+            if (this.IsAuthenticationLevelHigh5(securityContext) && isHlsRequest || securityContext.SecurityPolicy != SecurityPolicy.None || this.MustEncryptUserInformation(apdu, securityContext))
             {
                 this.IncrementEncryptFrameCounter(keyInfo, securityContext);
             }

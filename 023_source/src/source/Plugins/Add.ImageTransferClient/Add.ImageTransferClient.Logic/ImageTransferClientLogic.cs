@@ -251,6 +251,7 @@ namespace Add.ImageTransferCli.Logic
             _imageList.Clear();
             _txtFile = string.Empty;
             _imageIdents = new IdentificationClass.IdentificationAndName[0];
+            _imageReader.ImageStream = null;
 
             if (isZipFile)
             {
