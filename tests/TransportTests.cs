@@ -96,6 +96,23 @@ namespace Add.Tests
 		}
 
 		[Fact]
+		public void TcpTransportReportsAConnectionThePeerClosed()
+		{
+			var plugins = new PluginLoader();
+			var console = plugins.Get<IConsolePlugin>();
+			var t = (ITransport)console;
+			var events = new Events(t);
+			using (var meter = new MeterStandInRunner())
+			{
+				Assert.True(console.RunCommand("Port", new[] { meter.Port.ToString() }, false));
+				t.BeginConnect(TransportFlags.Empty);
+				Assert.True(events.Connected.WaitOne(20000), plugins.Log);
+			}   // the meter ends: it closes the idle connection
+			Assert.True(events.Disconnected.WaitOne(20000), plugins.Log);
+			Assert.Contains("Connection closed by the peer", plugins.Log);
+		}
+
+		[Fact]
 		public void ModeSetThroughTheConsoleReachesTheTransport()
 		{
 			var plugins = new PluginLoader();
@@ -156,6 +173,15 @@ namespace Add.Tests
 				foreach (var name in new[] { "Iec6205646TransportPlugin", "Iec6205646DirectTransportPlugin", "Iec6205646CsdTransportPlugin" })
 					Assert.Contains("<mod:" + name + "/:mod>Iec46Transport V7.0 (0.0.0.0) Started", log);
 				Assert.DoesNotContain("Invalid settings", log);
+
+				// the check pass looks PhoneNumber up on the transport -T:N names; the config loads RM and IT too
+				r = h.Run("-n", "FrameWorkConSerial", "-T:N", "IEC 62056-46 CSD", "-T:PhoneNumber", "0123", "-RM:h", "-IT:h");
+				Assert.True(r.ExitCode == 0, r.ToString());
+				Assert.Contains("-RM:Connect", r.Output);
+				Assert.Contains("-IT:Run", r.Output);
+				r = h.Run("-n", "FrameWorkConSerial", "-T:N", "IEC 62056-46 CSD", "-T:Password", "x");
+				Assert.Equal(3, r.ExitCode);
+				Assert.Contains("Unkown command Password", r.Output);
 			}
 		}
 	}

@@ -20,6 +20,7 @@ namespace SoldeMex.ConsoleTransport
         private IFrameWork _frameWork;
         private ITransport _selectedTransport;
         private Dictionary<string, PropertyInfo> _selectedTransportConfigs = new Dictionary<string, PropertyInfo>();
+        private Dictionary<string, PropertyInfo> _verifyTransportConfigs; // of the transport -T:N names in the check pass
         private Dictionary<string, ITransport> _nameToTransport = new Dictionary<string, ITransport>();
 
         public event EventHandler<OnConnectedEventArgs> Connected;
@@ -200,7 +201,7 @@ namespace SoldeMex.ConsoleTransport
                 case "N":
                     return SelectTransport(commandArgs, verifyOnly);
                 default:
-                    if (!_selectedTransportConfigs.TryGetValue(command, out propertyInfo))
+                    if (!(verifyOnly && _verifyTransportConfigs != null ? _verifyTransportConfigs : _selectedTransportConfigs).TryGetValue(command, out propertyInfo))
                     {
                         Console.WriteLine("Unkown command {0}", command);
                         _logger.WriteError(0, 0, "Unkown command {0}", command);
@@ -252,6 +253,8 @@ namespace SoldeMex.ConsoleTransport
                     _selectedTransportConfigs = GetTransportConfigs();
                     SubscribeTransportEvents();
                 }
+                else
+                    _verifyTransportConfigs = GetTransportConfigs(_transport);
             }
             return true;
         }
@@ -293,9 +296,9 @@ namespace SoldeMex.ConsoleTransport
         }
         #endregion IConsolePlugin
 
-        private Dictionary<string,PropertyInfo> GetTransportConfigs()
+        private Dictionary<string,PropertyInfo> GetTransportConfigs(ITransport transport = null)
         {
-            var _config = _selectedTransport.Config;
+            var _config = (transport ?? _selectedTransport).Config;
             if(_config == null)
             {
                 return new Dictionary<string, PropertyInfo>();

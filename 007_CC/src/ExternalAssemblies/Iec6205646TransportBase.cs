@@ -23,7 +23,7 @@ namespace SoldeMex.Iec6205646Transport
 			TransportConfiguration = transportConfiguration;
 		}
 		
-		private DlLayer GetDlLayer()
+		internal DlLayer GetDlLayer()
 		{
 			lock (_lock)
 			{
@@ -560,8 +560,6 @@ namespace SoldeMex.Iec6205646Transport
 			{
 				_sendBuffer = null;
 				_received = new List<ReceivedData>();
-
-				ClearEvents();
 			}
 
 			try
@@ -785,13 +783,15 @@ namespace SoldeMex.Iec6205646Transport
 			LogInfo("Release");
 			OnMessage(MsgDlRelease);
 
+			DlLayer oldDlLayer;
 			lock (_lock)
 			{
-				if (_dlLayer != null)
-				{
-					_dlLayer.Cleanup();
-					_dlLayer = null;
-				}
+				oldDlLayer = _dlLayer;
+				_dlLayer = null;
+			}
+			if (oldDlLayer != null)
+			{
+				oldDlLayer.Cleanup();	// вне _lock: поток очереди DL ждет _lock, держа блокировку очереди
 			}
 
 			try

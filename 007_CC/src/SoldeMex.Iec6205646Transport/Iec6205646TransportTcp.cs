@@ -196,6 +196,17 @@ namespace SoldeMex.Iec6205646Transport
                 {
                     PhDataIndication(_buffer.Take(read).ToArray());
                 }
+                else
+                {
+                    // 0 байт: соединение закрыто другой стороной; сообщаем, как при ошибке записи
+                    LogWarning("Connection closed by the peer");
+                    DlLayer dlLayer = GetDlLayer();
+                    if (dlLayer != null)
+                    {
+                        dlLayer.PhAbortIndication();
+                    }
+                    return;
+                }
                 // продолжение чтения до получения еще каких-либо принятых данных или сигнала остановки
                 stream.BeginRead(_buffer, 0, _buffer.Length, OnEndRead, null);
             }

@@ -47,7 +47,11 @@ namespace Add.Utilities
 			{
 				set = SetupDiGetClassDevs(ref _portsClass, IntPtr.Zero, IntPtr.Zero, DIGCF_PRESENT);
 			}
-			catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
+			catch (DllNotFoundException e)
+			{
+				throw new InvalidOperationException("The system has no device list", e);
+			}
+			catch (EntryPointNotFoundException e)
 			{
 				throw new InvalidOperationException("The system has no device list", e);
 			}

@@ -110,6 +110,9 @@ namespace Add.CsdModem
                 }
                 _port = null;
             }
+            if (_readThread != null && _readThread != Thread.CurrentThread)
+                _readThread.Join(); // else, under Mono, it stays in the closed port's read and takes the next port's data
+            _readThread = null;
         }
 
         private void Open()
@@ -118,14 +121,29 @@ namespace Add.CsdModem
             {
                 _port = new SerialPort(_portName, _baudRate, _parity, _dataBits, _stopBits)
                 {
-                    ReadTimeout = _readTimeout,
+                    ReadTimeout = _readTimeout < 0 ? 500 : _readTimeout,   // finite: the reader sees Dispose
                     WriteTimeout = _writeTimeout,
                     RtsEnable = _requestToSend,
                     DtrEnable = true
                 };
                 _port.Open();
             }
-            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException || e is InvalidOperationException || e is ArgumentException)
+            catch (IOException e)
+            {
+                _port = null;
+                throw new CsdModemException(string.Format("Open {0}: {1}", _portName, e.Message), e);
+            }
+            catch (UnauthorizedAccessException e)
+            {
+                _port = null;
+                throw new CsdModemException(string.Format("Open {0}: {1}", _portName, e.Message), e);
+            }
+            catch (InvalidOperationException e)
+            {
+                _port = null;
+                throw new CsdModemException(string.Format("Open {0}: {1}", _portName, e.Message), e);
+            }
+            catch (ArgumentException e)
             {
                 _port = null;
                 throw new CsdModemException(string.Format("Open {0}: {1}", _portName, e.Message), e);
@@ -141,7 +159,19 @@ namespace Add.CsdModem
             {
                 _port.Write(data, 0, data.Length);
             }
-            catch (Exception e) when (e is IOException || e is TimeoutException || e is InvalidOperationException || e is NullReferenceException)
+            catch (IOException e)
+            {
+                throw new CsdModemException(string.Format("Write {0}: {1}", _portName, e.Message), e);
+            }
+            catch (TimeoutException e)
+            {
+                throw new CsdModemException(string.Format("Write {0}: {1}", _portName, e.Message), e);
+            }
+            catch (InvalidOperationException e)
+            {
+                throw new CsdModemException(string.Format("Write {0}: {1}", _portName, e.Message), e);
+            }
+            catch (NullReferenceException e)
             {
                 throw new CsdModemException(string.Format("Write {0}: {1}", _portName, e.Message), e);
             }
@@ -200,7 +230,15 @@ namespace Add.CsdModem
                 {
                     continue;
                 }
-                catch (Exception e) when (e is IOException || e is InvalidOperationException || e is ObjectDisposedException || e is NullReferenceException)
+                catch (IOException)
+                {
+                    return;
+                }
+                catch (InvalidOperationException)   // ObjectDisposedException too
+                {
+                    return;
+                }
+                catch (NullReferenceException)
                 {
                     return;
                 }
