@@ -42,7 +42,7 @@ namespace Add.Tests
 			var sims = LoadPlugin(HostRunner.FreePort());
 			var e = Assert.Throws<WebApiException>(() => sims.GetHhuTasks(Hhu, Ip));
 			Assert.IsType<WebException>(e.InnerException);
-			Assert.Throws<WebApiException>(() => sims.WriteEvent(Hhu, Ip, new HhuEvent { Action = ActionType.Get }));
+			Assert.Throws<WebApiException>(() => sims.WriteEvent(Hhu, Ip, new HhuEvent()));
 		}
 
 		[Fact]
@@ -74,7 +74,7 @@ namespace Add.Tests
 			using (var standIn = new StandIn())
 			{
 				var sims = LoadPlugin(standIn.Port);
-				sims.WriteEvent(Hhu, Ip, new HhuEvent { PluginName = "RM", Ldn = Meter, Action = ActionType.Connect, Message = "associated" });
+				sims.WriteEvent(Hhu, Ip, new HhuEvent { PluginName = "RM", Ldn = Meter, Message = "associated" });
 				Assert.Equal(new long[] { 1, 2 }, sims.GetHhuTasks(Hhu, Ip).Tasks.Select(t => t.Id));
 				var task = sims.GetDeviceTasks(Hhu, Ip, "ADD0000000002").Tasks.Single();
 				Assert.Equal("0000010000FF", Hex(task.Body));
@@ -82,7 +82,7 @@ namespace Add.Tests
 				Assert.Equal(new long[] { 1 }, sims.GetHhuTasks(Hhu, Ip).Tasks.Select(t => t.Id));
 				Assert.Empty(sims.GetDeviceTasks(Hhu, Ip, "ADD0000000002").Tasks);
 				var output = standIn.Output();
-				Assert.Contains("Event AB01 10.0.0.7 RM ADD0000000001 Connect associated", output);
+				Assert.Contains("Event AB01 10.0.0.7 RM ADD0000000001 0 associated", output);
 				Assert.Contains("Result AB01 10.0.0.7 2 True  09-08", output);
 			}
 		}
@@ -115,8 +115,8 @@ namespace Add.Tests
 				Assert.Matches("^GET /Hhu/D028064C924BD951F799CF827740AD3A82760D824033F3E9A3CB47635F7D3041/Contexts/ADD0000000001\\?ip=[0-9.]+&cli=16 $",
 					sent(() => ((IWebApiServiceClient)sims).GetContext(Meter, 16)));
 				Assert.Equal("POST /Hhu/AB01/Events?ip=10.0.0.7 <HhuEvent xmlns=\"http://tempuri.org/\" xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\">" +
-					"<Action>Set</Action><EventDateTime>2024-05-06T07:08:09</EventDateTime><Ldn>ADD0000000001</Ldn><Message>m</Message><PluginName>P</PluginName></HhuEvent>",
-					sent(() => sims.WriteEvent(Hhu, Ip, new HhuEvent { PluginName = "P", Ldn = Meter, Action = ActionType.Set, Message = "m", EventDateTime = when })));
+					"<Action/><EventDateTime>2024-05-06T07:08:09</EventDateTime><Ldn>ADD0000000001</Ldn><Message>m</Message><PluginName>P</PluginName></HhuEvent>",
+					sent(() => sims.WriteEvent(Hhu, Ip, new HhuEvent { PluginName = "P", Ldn = Meter, Message = "m", EventDateTime = when })));
 				Assert.Equal("GET /Hhu/AB01/Tasks/Pending?ip=10.0.0.7 ", sent(() => sims.GetHhuTasks(Hhu, Ip)));
 				Assert.Equal("GET /Hhu/AB01/Tasks/Pending/ADD0000000001?ip=10.0.0.7 ", sent(() => sims.GetDeviceTasks(Hhu, Ip, Meter)));
 				Assert.Equal("POST /Hhu/AB01/Tasks/Result?ip=10.0.0.7 <HhuTaskResult xmlns=\"http://tempuri.org/\" xmlns:i=\"http://www.w3.org/2001/XMLSchema-instance\">" +

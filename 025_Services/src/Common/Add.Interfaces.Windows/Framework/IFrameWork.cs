@@ -1,6 +1,4 @@
 using System;
-using System.Drawing;
-using System.Windows.Forms;
 
 namespace Add.Interfaces.Windows
 {
@@ -39,43 +37,17 @@ namespace Add.Interfaces.Windows
 	{
 		int GetInt(string section, string subSection, string name, int defaultValue);
 		ulong GetULong(string section, string subSection, string name, ulong defaultValue);
-		bool GetBool(string section, string subSection, string name, bool defaultValue);
 		string GetString(string section, string subSection, string name, string defaultValue);
-		DateTime GetDateTime(string section, string subSection, string name, DateTime defaultValue);
 		Enum GetEnum(string section, string subSection, string name, Enum defaultValue);
 		void SetInt(string section, string subSection, string name, int value);
 		void SetULong(string section, string subSection, string name, ulong value);
-		void SetBool(string section, string subSection, string name, bool value);
 		void SetString(string section, string subSection, string name, string value);
-		void SetDateTime(string section, string subSection, string name, DateTime value);
 		void SetEnum(string section, string subSection, string name, Enum value);
-
-		IMenuItem AddMenu(MainMenuType menuType, string text, Image img);
-		IMenuItem AddMenu(MainMenuType menuType, string text, Image img, string name);
-		IMenuItem AddMenu(IMenuItem parentMenu, string text, bool enabled, bool isChecked, Image img);
-		IMenuItem AddMenu(IMenuItem parentMenu, string text, bool enabled, bool isChecked, string groupName, Image img);
-		IMenuItem AddMenu(IMenuItem parentMenu, string text, bool enabled, bool isChecked, Image img, string name);
-		IMenuItem AddMenu(IMenuItem parentMenu, string text, bool enabled, bool isChecked, string groupName, Image img, string name);
-		void DeleteMenu(IMenuItem menu);
-		IToolBar AddToolBar(string text);
-		void DeleteToolBar(IToolBar toolBar);
-		IContainerBar AddContainerBar(string text);
-		void DeleteContainerBar(IContainerBar containerBar);
-		string StatusBarText { get; set; }
-		Form GetMdiParent();
 
 		void TextOut(string source, string text);
 		ILog GetLog(string name);
-		ComponentInfo[] GetComponentsInfo();
-		void ShowComponentsInfo(ComponentInfo[] ci);
-
-		void SaveFormLocation(string name, Form form);
-		void SaveFormSize(string name, Form form);
-		void SaveFormWindowState(string name, Form form);
-		void RestoreFormPlacement(string name, Form form);
 
 		string GetLngString(string section, string subSection, string name, string Default);
-		string GetLngString(string section, string subSection, string name);
 	}
 
 	/// <summary>

@@ -2,14 +2,11 @@ namespace Add.Interfaces
 {
     /// <summary>
     /// What an HHU did on a meter, as written to the SIMS event log (HhuEvent.Action).
-    /// Each value is the tag of the DLMS APDU that does it.
+    /// Its members are not known here. Flags, so that an event without one (0) can still be
+    /// serialized: it goes as an empty element.
     /// </summary>
+    [System.Flags]
     public enum ActionType
     {
-        Connect = 0x60,     // AARQ
-        Disconnect = 0x62,  // RLRQ
-        Get = 0xC0,         // GET-Request
-        Set = 0xC1,         // SET-Request
-        Action = 0xC3,      // ACTION-Request
     }
 }
