@@ -1,5 +1,6 @@
 using System;
 using System.Xml.Serialization;
+using Add.Common.Utilities;
 
 namespace Add.DevTypeRef
 {
@@ -50,12 +51,13 @@ namespace Add.DevTypeRef
         }
 
         /// <summary>
-        /// Device type of a V7 device from its passport (class 1, 0.0.129.0.0.0, attribute 2, 30 bytes):
-        /// type - bytes 3..4 (little endian), software version - byte 5, sub type - byte 28.
+        /// Device type of a V7 device from its passport (class 1, 0.0.129.0.0.0, attribute 2), read by
+        /// <see cref="DevicePassportHelper"/>: type, software version (SubType1) and sub type (SubType2).
         /// </summary>
         public static DevType MakeV7DevTypeFromPassport(string producer, byte[] passport)
         {
-            return new DevType(producer, BitConverter.ToUInt16(passport, 3), passport[5], passport[28], 0, null, 0);
+            var helper = new DevicePassportHelper(passport);
+            return new DevType(producer, helper.Type, helper.SoftVersion, helper.Subtype, 0, null, 0);
         }
 
         public override bool Equals(object obj)
