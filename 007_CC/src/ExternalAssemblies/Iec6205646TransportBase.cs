@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using SelraNix;
+using SelraNix.Model;
 using Add.CsdModem;
 using Add.DevTypeRef;
 using Add.HDLC.DLLayerCore;

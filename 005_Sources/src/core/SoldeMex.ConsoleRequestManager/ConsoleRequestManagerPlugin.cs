@@ -1432,7 +1432,7 @@ namespace SoldeMex.ConsoleRequestManager
 									systemTitle,//System Title клиента
 									RequestManager.SecurityContext.DEFAULT_SYSTEM_TITLE,//System Title сервера (узнаётся из имени логического устройства при подключении)
 									_globalUnicastKey,//Глобальный ключ для точек общего доступа
-									authenticationValue,//Выделенный ключ (dedicated key) для Hls, Hls3, Hls4: случайный на каждое подключение
+									authenticationValue,//Шифрованная контрольная информация
 									Config.ShowBroadcastKey ? _globalBroadcastKey : new byte[0],//Глобальный ключ для широковещательных точек общего доступа
 									_authenticationKey,//Ключ Аутентификации
 									_securityPassword,//Пароль для LLS

@@ -47,7 +47,7 @@ namespace DorlaNex.Wrapper
             {
                 reqId = _devReqMngr.Send(reqData.ToArray(), highPriority, isBroadCast, this);
 
-                if (reqId != NOT_PROCESSED_REQUEST_ID)
+                if (reqId != 0)
                     _requestToTagMap.Add(reqId, tag);
             }
 

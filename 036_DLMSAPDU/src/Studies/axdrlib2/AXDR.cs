@@ -360,7 +360,3 @@ return sq;
 
 }
 }
-
-namespace AXDR2.Serialization
-{
-}
