@@ -23,7 +23,7 @@ namespace MeterStandIn
 	public sealed class CosemServer
 	{
 		private const ushort VaaNameLn = 0x0007;
-		private const int BroadcastClient = 0x66;  // its association is pre-established
+		internal const int BroadcastClient = 0x66;  // its association is pre-established
 
 		private readonly object _lock = new object();
 		private readonly CosemInitiateConformanceFlags _conformance;

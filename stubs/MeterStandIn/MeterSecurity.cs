@@ -28,7 +28,6 @@ namespace MeterStandIn
 		private const int MechanismLow = 1;
 		private const int MechanismHighGmac = 5;
 		private const int PublicClient = 0x10;
-		private const int BroadcastClient = 0x66;
 
 		private sealed class Session
 		{
@@ -90,7 +89,7 @@ namespace MeterStandIn
 			refusal = AcseServiceUser.Null;
 			var mechanism = aarq.MechanismName.HasValue ? (int)aarq.MechanismName.Value.LastValue : MechanismLowest;
 			// the public and the broadcast client aside, a password asks for at least LLS, a security policy for HLS GMAC in the ciphered context
-			var required = client == PublicClient || client == BroadcastClient ? MechanismLowest
+			var required = client == PublicClient || client == CosemServer.BroadcastClient ? MechanismLowest
 				: _policy != 0 ? MechanismHighGmac : _password.Length > 0 ? MechanismLow : MechanismLowest;
 			if (mechanism < required || required == MechanismHighGmac && !session.CipheredContext)
 				refusal = AcseServiceUser.AuthenticationRequired;
