@@ -16,8 +16,10 @@ namespace Add.Tests
 {
 	/// <summary>
 	/// The SIMS WebApi client plugin (033), loaded from the shipped config as the host loads it,
-	/// against the SIMS stand-in (stubs/SimsStandIn) on a port the test picks.
+	/// against the SIMS stand-in (stubs/SimsStandIn) on a port the test picks. The plugin keeps its settings in
+	/// statics (Services), so TransportTests, which Inits it too, is in the same collection and never runs alongside.
 	/// </summary>
+	[Collection("Plugins loaded in this process")]
 	public class SimsWebApiTests
 	{
 		private const string Hhu = "AB01", Ip = "10.0.0.7", Meter = "ADD0000000001";

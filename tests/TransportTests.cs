@@ -14,6 +14,7 @@ namespace Add.Tests
 	/// The IEC 62056-46 transports (007, 008) and ConsoleTransport (006, prefix T): through the host
 	/// (mono out/FrameWorkCon.exe) and, for the meter connection, through the plugins as the host loads them.
 	/// </summary>
+	[Collection("Plugins loaded in this process")]
 	public class TransportTests
 	{
 		// AARQ of the lowest level (LN referencing, no ciphering): conformance 00 7E 1F, max PDU 0x04B0
