@@ -192,6 +192,8 @@ namespace Add.BlockTransferCore.GBT
         public byte[] StoreDataNotificationBlock(DevIdType deviceId, bool isLlast, ushort blockNo,
             IEnumerable<byte> blockData)
         {
+            lock (_lock)
+            {
             if (blockNo == 1)
             {
                 _deviceToDataNotificationInfo.Remove(deviceId);
@@ -220,6 +222,7 @@ namespace Add.BlockTransferCore.GBT
                 return info.Buffer.ToArray();
             }
             return null;
+            }
         }
 
         private void StoreMaxSrwWindowSize(DevIdType deviceId, byte window)
