@@ -53,7 +53,7 @@ namespace Add.BlockTransferCore.SSBT
             SizeOfActionRequestWithListAndFirstPblockMethod = GetApduSize(apduListAndFirstPblock) - SizeOfActionRequestWithListAndFirstPblockApdu;
             SizeOfGetResponseWithDatablockApdu = GetApduSize(new GetResponseWithDatablockApdu(invokeIdAndPriority));
             SizeOfActionResponseWithPblockApdu = GetApduSize(new ActionResponseWithPblockApdu(invokeIdAndPriority));
-            SizeOfReadResponseApdu = GetApduSize(new ReadResponseApdu(new List<ReadResponseSpecification>()));
+            SizeOfReadResponseApdu = GetApduSize(new ReadResponseApdu(new ReadResponseSpecification(new DataBlockResult(false, 1, new List<byte>()))));
             SizeOfWriteRequestApdu = GetApduSize(new WriteRequestApdu(new List<VariableAccessSpecification> { new VariableAccessSpecification(new WriteDataBlockAccess(false, 1)) },
                 new List<Data> { new Data(Data.Tag.OctetString, new byte[0]) }));
         }
