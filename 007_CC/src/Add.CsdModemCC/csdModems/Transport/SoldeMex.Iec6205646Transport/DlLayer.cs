@@ -140,7 +140,6 @@ namespace SoldeMex.Iec6205646Transport
                 catch (Exception ex)
                 {
                     LogException(null, ex, "PhAbortIndication error");
-                    throw;
                 }
             });
         }
@@ -177,7 +176,6 @@ namespace SoldeMex.Iec6205646Transport
                             catch (Exception ex)
                             {
                                 LogException(null, ex, "PhDataIndication error");
-                                throw ;
                             }
                         }
                     }
@@ -207,7 +205,6 @@ namespace SoldeMex.Iec6205646Transport
                 catch (Exception ex)
                 {
                     LogException(null, ex, "DataRequest error");
-                    throw;
                 }
             });
         }
