@@ -1000,6 +1000,7 @@ namespace SoldeMex.Iec6205646Transport
 				_received = new List<ReceivedData>();
 			}
 
+			bool moreNotifications = true;
 			foreach (ReceivedData data in received)
 			{
 
@@ -1007,7 +1008,8 @@ namespace SoldeMex.Iec6205646Transport
 				{
 					if (data.Buffer == null || data.Buffer.Length == 0 || data.Buffer[0] == 0xD8)
 					{
-						return false;
+						moreNotifications = false;
+						continue;
 					}
 
 					OnReceived(data.Buffer, false, DataKind.Notification);
@@ -1022,7 +1024,7 @@ namespace SoldeMex.Iec6205646Transport
 				}
 			}
 
-			return true;
+			return moreNotifications;
 		}
 		#endregion
 
@@ -1080,13 +1082,15 @@ namespace SoldeMex.Iec6205646Transport
 					OnDisconnected();
 				}
 
+				DlLayer oldDlLayer;
 				lock (_lock)
 				{
-					if (_dlLayer != null)
-					{
-						_dlLayer.Cleanup();
-						_dlLayer = null;
-					}
+					oldDlLayer = _dlLayer;
+					_dlLayer = null;
+				}
+				if (oldDlLayer != null)
+				{
+					oldDlLayer.Cleanup();	// вне _lock: поток очереди DL ждет _lock, держа блокировку очереди
 				}
 			}
 			catch (ThreadInterruptedException)
@@ -1117,8 +1121,8 @@ namespace SoldeMex.Iec6205646Transport
 						RxWindowSize = DlRxWindowSize,
 						MaxNumberOfRetries = DlMaxNumberOfRetries,
 						TimeoutWaitResponse = DlTimeoutWaitResponse,
-						TimeoutInactivity = new TimeSpan(int.MaxValue),
-						TimeoutTransferInactivity = new TimeSpan(int.MaxValue),
+						TimeoutInactivity = TimeSpan.FromMilliseconds(int.MaxValue),
+						TimeoutTransferInactivity = TimeSpan.FromMilliseconds(int.MaxValue),
 						DataNotReadyPause = DlDataNotReadyPause,
 						ApplicationTimeout = DlApplicationTimeout
 					};
