@@ -79,6 +79,7 @@ namespace SoldeMex.Iec6205646Transport
         private TcpListener _tcpListener;
 
         private readonly byte[] _buffer = new byte[256]; // 256 байт сетевой буфер для получения. 
+        private TcpClient _readClient; // клиент, для которого запущен цикл чтения
 
         private bool PhConnectClient()
         {
@@ -177,7 +178,11 @@ namespace SoldeMex.Iec6205646Transport
         {
             NetworkStream stream = _client.GetStream();
             stream.Write(data.ToArray(), 0, data.Count);
-            stream.BeginRead(_buffer, 0, _buffer.Length, OnEndRead, null);
+            if (_readClient != _client)
+            {
+                _readClient = _client;
+                stream.BeginRead(_buffer, 0, _buffer.Length, OnEndRead, _client);
+            }
         }
 
         
@@ -208,10 +213,14 @@ namespace SoldeMex.Iec6205646Transport
                     return;
                 }
                 // продолжение чтения до получения еще каких-либо принятых данных или сигнала остановки
-                stream.BeginRead(_buffer, 0, _buffer.Length, OnEndRead, null);
+                stream.BeginRead(_buffer, 0, _buffer.Length, OnEndRead, result.AsyncState);
             }
             catch (Exception e)
             {
+                if (result.AsyncState == _readClient)
+                {
+                    _readClient = null;
+                }
                 LogException(e, "Read exception");
             }
         }
