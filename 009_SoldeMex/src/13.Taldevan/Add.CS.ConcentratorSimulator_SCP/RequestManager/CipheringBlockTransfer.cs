@@ -113,6 +113,7 @@ namespace SoldeMex.RequestManager
 					{
 						_logger.WriteException(ex, "BT: EncryptionException");
 						OnChannelError(new ErrorArgs<int>(0, ex.Message));
+						return;
 					}
 				}
 			}
