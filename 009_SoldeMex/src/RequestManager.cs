@@ -231,7 +231,7 @@ namespace SoldeMex.RequestManager
                     _transportFlags |= TransportFlags.Ciphered;
                     break;
                 case AssosiationSupportType.ExpectedNonCiphered:
-                    _transportFlags |= TransportFlags.Ciphered;
+                    _transportFlags &= ~TransportFlags.Ciphered;
                     break;
                 default:
                     _scWork = null;
