@@ -176,8 +176,8 @@ namespace DorlaNex.Common.Types
 			return new StatisticsItem(
                 successCount >= ushort.MaxValue ? ushort.MaxValue : (ushort)successCount,
                 errorCount >= ushort.MaxValue ? ushort.MaxValue : (ushort)errorCount,
-                a.SuccessTime + b.SuccessTime,
-				a.ErrorTime + b.ErrorTime)
+                (ulong)a.SuccessTime + b.SuccessTime > uint.MaxValue ? uint.MaxValue : a.SuccessTime + b.SuccessTime,
+				(ulong)a.ErrorTime + b.ErrorTime > uint.MaxValue ? uint.MaxValue : a.ErrorTime + b.ErrorTime)
 			{
 				RepetitionMin = Math.Min(a.RepetitionMin, b.RepetitionMin),
 				RepetitionMax = Math.Max(a.RepetitionMax, b.RepetitionMax),
