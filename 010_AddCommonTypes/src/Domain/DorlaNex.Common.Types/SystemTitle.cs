@@ -291,7 +291,14 @@ namespace DorlaNex.Common.Types
 
             if (obj is String)
             {
-                return Equals(new SystemTitle((String)obj));
+                try
+                {
+                    return Equals(new SystemTitle((String)obj));
+                }
+                catch (ArgumentException)
+                {
+                    return false;
+                }
             }
 
             return false;
