@@ -132,55 +132,55 @@ namespace SelraNix
             switch (precision)
             {
                 case Precision.Day:
-                    return value.ToString("yyyyMMdd");
+                    return value.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
 
                 case Precision.DayTenth:
-                    return value.ToString("yyyyMMdd.") + ((int)((value.TimeOfDay.TotalDays - (long)value.TimeOfDay.TotalDays) * 10)).ToString("D1");
+                    return value.ToString("yyyyMMdd.", CultureInfo.InvariantCulture) + ((int)((value.TimeOfDay.TotalDays - (long)value.TimeOfDay.TotalDays) * 10)).ToString("D1");
 
                 case Precision.DayHundredth:
-                    return value.ToString("yyyyMMdd.") + ((int)((value.TimeOfDay.TotalDays - (long)value.TimeOfDay.TotalDays) * 100)).ToString("D2");
+                    return value.ToString("yyyyMMdd.", CultureInfo.InvariantCulture) + ((int)((value.TimeOfDay.TotalDays - (long)value.TimeOfDay.TotalDays) * 100)).ToString("D2");
 
                 case Precision.DayThousandth:
-                    return value.ToString("yyyyMMdd.") + ((int)((value.TimeOfDay.TotalDays - (long)value.TimeOfDay.TotalDays) * 1000)).ToString("D3");
+                    return value.ToString("yyyyMMdd.", CultureInfo.InvariantCulture) + ((int)((value.TimeOfDay.TotalDays - (long)value.TimeOfDay.TotalDays) * 1000)).ToString("D3");
 
                 case Precision.Hour:
-                    return value.ToString("yyyyMMddHH");
+                    return value.ToString("yyyyMMddHH", CultureInfo.InvariantCulture);
 
                 case Precision.HourTenth:
-                    return value.ToString("yyyyMMddHH.") + ((int)((value.TimeOfDay.TotalHours - (long)value.TimeOfDay.TotalHours) * 10)).ToString("D1");
+                    return value.ToString("yyyyMMddHH.", CultureInfo.InvariantCulture) + ((int)((value.TimeOfDay.TotalHours - (long)value.TimeOfDay.TotalHours) * 10)).ToString("D1");
 
                 case Precision.HourHundredth:
-                    return value.ToString("yyyyMMddHH.") + ((int)((value.TimeOfDay.TotalHours - (long)value.TimeOfDay.TotalHours) * 100)).ToString("D2");
+                    return value.ToString("yyyyMMddHH.", CultureInfo.InvariantCulture) + ((int)((value.TimeOfDay.TotalHours - (long)value.TimeOfDay.TotalHours) * 100)).ToString("D2");
 
                 case Precision.HourThousandth:
-                    return value.ToString("yyyyMMddHH.") + ((int)((value.TimeOfDay.TotalHours - (long)value.TimeOfDay.TotalHours) * 1000)).ToString("D3");
+                    return value.ToString("yyyyMMddHH.", CultureInfo.InvariantCulture) + ((int)((value.TimeOfDay.TotalHours - (long)value.TimeOfDay.TotalHours) * 1000)).ToString("D3");
 
                 case Precision.Minute:
-                    return value.ToString("yyyyMMddHHmm");
+                    return value.ToString("yyyyMMddHHmm", CultureInfo.InvariantCulture);
 
                 case Precision.MinuteTenth:
-                    return value.ToString("yyyyMMddHHmm.") + ((int)((value.TimeOfDay.TotalMinutes - (long)value.TimeOfDay.TotalMinutes) * 10)).ToString("D1");
+                    return value.ToString("yyyyMMddHHmm.", CultureInfo.InvariantCulture) + ((int)((value.TimeOfDay.TotalMinutes - (long)value.TimeOfDay.TotalMinutes) * 10)).ToString("D1");
 
                 case Precision.MinuteHundredth:
-                    return value.ToString("yyyyMMddHHmm.") + ((int)((value.TimeOfDay.TotalMinutes - (long)value.TimeOfDay.TotalMinutes) * 100)).ToString("D2");
+                    return value.ToString("yyyyMMddHHmm.", CultureInfo.InvariantCulture) + ((int)((value.TimeOfDay.TotalMinutes - (long)value.TimeOfDay.TotalMinutes) * 100)).ToString("D2");
 
                 case Precision.MinuteThousandth:
-                    return value.ToString("yyyyMMddHHmm.") + ((int)((value.TimeOfDay.TotalMinutes - (long)value.TimeOfDay.TotalMinutes) * 1000)).ToString("D3");
+                    return value.ToString("yyyyMMddHHmm.", CultureInfo.InvariantCulture) + ((int)((value.TimeOfDay.TotalMinutes - (long)value.TimeOfDay.TotalMinutes) * 1000)).ToString("D3");
 
                 case Precision.Second:
-                    return value.ToString("yyyyMMddHHmmss");
+                    return value.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
 
                 case Precision.SecondTenth:
-                    return value.ToString("yyyyMMddHHmmss.") + (value.Millisecond / 100).ToString("D1");
+                    return value.ToString("yyyyMMddHHmmss.", CultureInfo.InvariantCulture) + (value.Millisecond / 100).ToString("D1");
 
                 case Precision.SecondHundredth:
-                    return value.ToString("yyyyMMddHHmmss.") + (value.Millisecond / 10).ToString("D2");
+                    return value.ToString("yyyyMMddHHmmss.", CultureInfo.InvariantCulture) + (value.Millisecond / 10).ToString("D2");
 
                 case Precision.SecondThousandth:
-                    return value.ToString("yyyyMMddHHmmss.") + value.Millisecond.ToString("D3");
+                    return value.ToString("yyyyMMddHHmmss.", CultureInfo.InvariantCulture) + value.Millisecond.ToString("D3");
 
                 default:
-                    return value.ToString("yyyyMMddHHmmss");
+                    return value.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
             }
         }
 
