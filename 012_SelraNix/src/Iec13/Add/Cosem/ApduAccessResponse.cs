@@ -36,6 +36,7 @@ namespace SelraNix
      }
 
     public AccessResponseApdu(LongInvokeIdAndPriority longInvokeIdAndPriority)
+      : this(longInvokeIdAndPriority, null)
     {
         LongInvokeIdAndPriority = longInvokeIdAndPriority;
     }
