@@ -536,7 +536,11 @@ namespace SelraNix {
 				dateTime = DateTime.MinValue;
 				return false;
 			} else {
-				DateTime d = Date.ToDateTime(options);
+				DateTime d;
+				if (!Date.TryToDateTime(options, out d)) {
+					dateTime = DateTime.MinValue;
+					return false;
+				}
 				TimeSpan t = Time.ToTimeSpan(options);
 
 				dateTime = new DateTime(d.Year, d.Month, d.Day, t.Hours, t.Minutes, t.Seconds, t.Milliseconds, DateTimeKind.Local);
@@ -596,7 +600,11 @@ namespace SelraNix {
 				dateTime = DateTime.MinValue;
 				return false;
 			} else {
-				DateTime d = Date.ToDateTime(options);
+				DateTime d;
+				if (!Date.TryToDateTime(options, out d)) {
+					dateTime = DateTime.MinValue;
+					return false;
+				}
 				TimeSpan t = Time.ToTimeSpan(options);
 
 				// deviation

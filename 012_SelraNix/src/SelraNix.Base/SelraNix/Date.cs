@@ -323,7 +323,9 @@ namespace SelraNix
 
         public bool TryToDateTime(DateTimeConvertOptions options, out DateTime dateTime)
         {
-            if (!IsDeterminate(options))
+            if (!IsDeterminate(options) ||
+                Year < 1 || Year > 9999 ||
+                Day > DateTime.DaysInMonth(Year, Month))
             {
                 dateTime = DateTime.MinValue;
                 return false;
