@@ -300,7 +300,7 @@ namespace SelraNix
             {
                 return false;
             }
-            if (ConsiderHundredths && _hundredths != HundredthsAny && _hundredths * 10 != value.Millisecond)
+            if (ConsiderHundredths && _hundredths != HundredthsAny && _hundredths != value.Millisecond / 10)
             {
                 return false;
             }
