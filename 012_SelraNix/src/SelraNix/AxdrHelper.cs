@@ -36,8 +36,17 @@ namespace SelraNix
 
             byte[] result = new byte[length];
 
-            if (stream.Read(result, 0, length) != length)
-                throw new CosemException(BufferEnd);
+            int offset = 0;
+
+            while (offset < length)
+            {
+                int read = stream.Read(result, offset, length - offset);
+
+                if (read <= 0)
+                    throw new CosemException(BufferEnd);
+
+                offset += read;
+            }
             
             return result;
         }
