@@ -845,6 +845,12 @@ namespace SelraNix
                     return _float32Value;
                 case Tag.Float64:
                     return _float64Value;
+                case Tag.Integer:
+                case Tag.Long:
+                case Tag.DoubleLong:
+                case Tag.Long64:
+                case Tag.Long40:
+                    return (long)GetAsInt64();
                 default:
                     return GetAsInt64();
             }
