@@ -123,7 +123,7 @@ namespace SelraNix
             if (bytes.Length == BYTE_SIZE && bytes[0] < 0x10)
                 hex = hex.Substring(1);
             if (hex.Length < HEX_SIZE)
-                hex = hex + new string('0', HEX_SIZE - hex.Length);
+                hex = new string('0', HEX_SIZE - hex.Length) + hex;
             
             return hex;
         }
