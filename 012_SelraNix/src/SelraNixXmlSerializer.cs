@@ -1000,10 +1000,17 @@ namespace SelraNix
 			r.ReadEndElement();
 
 			r.MoveToContent();			// position at the Tag content
-			r.ReadStartElement(_tagMethodInvocationParameters);
-			invParams = XmlToDataWithoutRoot(r) ?? new Data();  // Invocation Param is NULL, by default it will be Null DataType replace it with NullData
-			r.MoveToContent();			// position at the Tag content
-			r.ReadEndElement();
+			if (r.NodeType == XmlNodeType.Element && r.Name == _tagMethodInvocationParameters)
+			{
+				r.ReadStartElement(_tagMethodInvocationParameters);
+				invParams = XmlToDataWithoutRoot(r) ?? new Data();  // Invocation Param is NULL, by default it will be Null DataType replace it with NullData
+				r.MoveToContent();			// position at the Tag content
+				r.ReadEndElement();
+			}
+			else
+			{
+				invParams = new Data();
+			}
 		}
 
 		#endregion 	// ActionAccessDescriptor
