@@ -204,7 +204,7 @@ namespace DorlaNex
 		{
 			if (CheckLogEnabled(LogType.Info, modulename))
 			{
-				InternalWriteLogMessage(modulename, o, string.Format(infoformat, args), exception, LogType.Info);
+				InternalWriteLogMessage(modulename, o, FormatOrDescribe(infoformat, args), exception, LogType.Info);
 			}
 		}
 
@@ -212,7 +212,7 @@ namespace DorlaNex
 		{
 			if (CheckLogEnabled(LogType.Warning, modulename))
 			{
-				InternalWriteLogMessage(modulename, o, string.Format(warnformat, args), exception, LogType.Warning);
+				InternalWriteLogMessage(modulename, o, FormatOrDescribe(warnformat, args), exception, LogType.Warning);
 			}
 		}
 
@@ -220,7 +220,7 @@ namespace DorlaNex
 		{
 			if (CheckLogEnabled(LogType.Error,modulename))
 			{
-				InternalWriteLogMessage(modulename, o, string.Format(errorformat, args), exception, LogType.Error);
+				InternalWriteLogMessage(modulename, o, FormatOrDescribe(errorformat, args), exception, LogType.Error);
 			}
 		}
 
@@ -228,7 +228,7 @@ namespace DorlaNex
 		{
 			if (CheckLogEnabled(LogType.FatalError, modulename))
 			{
-				InternalWriteLogMessage(modulename, o, string.Format(fatalformat, args), exception, LogType.FatalError);
+				InternalWriteLogMessage(modulename, o, FormatOrDescribe(fatalformat, args), exception, LogType.FatalError);
 			}
 		}
 
@@ -236,7 +236,7 @@ namespace DorlaNex
 		{
 			if (CheckLogEnabled(LogType.Debug, modulename))
 			{
-				InternalWriteLogMessage(modulename, o, string.Format(debugformat, args), exception, LogType.Debug);
+				InternalWriteLogMessage(modulename, o, FormatOrDescribe(debugformat, args), exception, LogType.Debug);
 			}
 		}
 
@@ -248,6 +248,18 @@ namespace DorlaNex
 				ss[i] = args[i].ToString();
 			}
 			return string.Join(",", ss);
+		}
+
+		private static string FormatOrDescribe(string format, object[] args)
+		{
+			try
+			{
+				return string.Format(format, args);
+			}
+			catch (FormatException)
+			{
+				return LOG_FORMAT_EXCEPTION + format + GetParamsList(args);
+			}
 		}
 
 		private bool CheckLogEnabled(LogType logType, string modulename)
