@@ -104,6 +104,7 @@ namespace Add.Tests
 				File.WriteAllText(h.Path2("UserDevTypes", "bad.xml"), "<DevInfo><DevTypes><DevType Producer=\"XYZ\" TypeId=\"1\" " +
 					"SubType1=\"1\" SubType2=\"1\" ResourceId=\"0\" TypeName=\"XYZ\" Interface=\"0\" /></DevTypes>" +
 					"<DataInfo><Cosem_DataInfo class_id=\"one\" /></DataInfo></DevInfo>");
+				File.WriteAllText(h.Path2("UserDevTypes", "badheader.xml"), "<DevInfo><DevTypes><DevType Producer=\"XYZ\" TypeId=\"two\" /></DevTypes></DevInfo>");
 				using (var p = new PluginDomain(h.Dir))
 				{
 					Assert.True(p.DevTypeRef.CheckDevType("XYZ", 1, 1, 1));

@@ -347,7 +347,10 @@ namespace Add.DevTypeRef.Logic
                     LockCookie lockCookie = storageLock.UpgradeToWriterLock(Timeout.Infinite);
                     try
                     {
-                        LoadSingleFile(i, DeserializeDevTypeFile(i));
+                        if (!_fileInfos[i].IsLoaded)
+                        {
+                            LoadSingleFile(i, DeserializeDevTypeFile(i));
+                        }
                     }
                     finally
                     {
@@ -439,7 +442,16 @@ namespace Add.DevTypeRef.Logic
                 for (int i = 0; i < _fileInfos.Length; i++)
                 {
                     _fileInfos[i].FileName = files[i];
-                    IEnumerable<DevType> types = FilesUtils.GetTypesFromFile(files[i]);
+                    IEnumerable<DevType> types;
+                    try
+                    {
+                        types = FilesUtils.GetTypesFromFile(files[i]);
+                    }
+                    catch (Exception ex)
+                    {
+                        Logger.WriteException(ex, "GetTypesFromFile");
+                        continue;
+                    }
                     List<DevType> fih = new List<DevType>();
                     foreach (DevType t in types)
                     {
@@ -459,7 +471,10 @@ namespace Add.DevTypeRef.Logic
             catch (Exception ex)
             {
                 Logger.WriteException(ex, "GetTypesFromFile");
-                throw;
+                if (_fileInfos == null)
+                {
+                    _fileInfos = new FileInfo[0];
+                }
             }
             finally
             {
@@ -723,7 +738,10 @@ namespace Add.DevTypeRef.Logic
                     LockCookie lockCookie = _storageLock.UpgradeToWriterLock(Timeout.Infinite);
                     try
                     {
-                        LoadSingleFile(i, DeserializeDevTypeFile(i));
+                        if (!_fileInfos[i].IsLoaded)
+                        {
+                            LoadSingleFile(i, DeserializeDevTypeFile(i));
+                        }
                     }
                     finally
                     {
