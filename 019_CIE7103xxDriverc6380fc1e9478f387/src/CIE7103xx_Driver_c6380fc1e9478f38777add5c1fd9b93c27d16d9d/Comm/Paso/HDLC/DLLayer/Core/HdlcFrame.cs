@@ -89,7 +89,7 @@ namespace Add.HDLC.DLLayerCore
         {
             hdlcFrame = null;
 
-            int offset = buffer[0] == MacSublayerTools.MAC_FLAG ? 1 : 0;
+            int offset = buffer.Count > 0 && buffer[0] == MacSublayerTools.MAC_FLAG ? 1 : 0;
             int startOfFrame = offset;
 
             if (buffer.Count - offset < FRAME_FORMAT_LENGTH)
