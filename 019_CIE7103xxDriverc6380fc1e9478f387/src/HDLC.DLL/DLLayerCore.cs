@@ -265,6 +265,8 @@ namespace Add.HDLC.DLLayerCore
                     catch (InvalidOperationException ex)
                     {
                         LogException(ex, ex.Message);
+                        InternalDoDataIndication(DataIndicationResult.Error, DataIndicationReason.Response, null);
+                        return;
                     }
                     _rxFrames = new List<HdlcFrame>();
                     _rxFramesErrors = false;
@@ -493,7 +495,7 @@ namespace Add.HDLC.DLLayerCore
 
             StartInactivityTimer();
 
-            InternalCallEventArguments internalCallEventArguments;
+            List<InternalCallEventArguments> internalCallEventArgumentsList = new List<InternalCallEventArguments>();
             lock (_lock)
             {
                 if (_responseInvalidFrame)
@@ -509,10 +511,17 @@ namespace Add.HDLC.DLLayerCore
                     LogInfo("Waiting for more data");
                     return;
                 }
-                _inputPhBuffer = new List<byte>(_inputPhBuffer.Skip(reads));
-                internalCallEventArguments = FrameReceived(frame);
+                while (reads != 0 && !_responseInvalidFrame)
+                {
+                    _inputPhBuffer = new List<byte>(_inputPhBuffer.Skip(reads));
+                    internalCallEventArgumentsList.Add(FrameReceived(frame));
+                    reads = HdlcFrame.TryRead(_inputPhBuffer, out frame);
+                }
             }
-            InternalCallEvents(internalCallEventArguments);
+            foreach (InternalCallEventArguments internalCallEventArguments in internalCallEventArgumentsList)
+            {
+                InternalCallEvents(internalCallEventArguments);
+            }
         }
 
         private void InternalCallEvents(InternalCallEventArguments args)
@@ -710,6 +719,7 @@ namespace Add.HDLC.DLLayerCore
                     case DlLayerState.Disconnecting:
                         if (_attemptNumber >= _maxNumberOfRetries)
                         {
+                            Reset();
                             internalCallEventArguments.StoreDisconnectResultArg(DisconnectResult.NoResponse);
                         }
                         else
