@@ -58,6 +58,8 @@ namespace Add.Iec62056_21.DirectLocalDataExchange
             var chs = new System.Collections.Generic.List<char>();
             while (s.StartsWith(@"\"))
             {
+                if (s.Length < 2)
+                    throw new InvalidOperationException("Invalid IdentificationMessage mode");
                 chs.Add(s[1]);
                 s = s.Substring(2);
             }
