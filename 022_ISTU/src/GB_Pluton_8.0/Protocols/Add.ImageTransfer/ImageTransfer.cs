@@ -825,6 +825,7 @@ namespace Add.Transfering
                     else
                     {
                         _notTransferredBlockNumber = 0;
+                        _bitStringIndex = 0;
                         _transferredBlocksStatus = new List<byte>(blocksStatus);
                         TransferMissingBlocks(_simultaneousBlocksCount);
                     }
