@@ -51,7 +51,21 @@ namespace Add.Transfering
 
         public override int GetHashCode()
         {
-            return _image_size.GetHashCode() ^ _image_identification.GetHashCode() ^ _image_signature.GetHashCode();
+            return _image_size.GetHashCode() ^ ArrayHash(_image_identification) ^ ArrayHash(_image_signature);
+        }
+
+        private static int ArrayHash(byte[] array)
+        {
+            if (array == null)
+            {
+                return 0;
+            }
+            int hash = 17;
+            foreach (byte b in array)
+            {
+                hash = unchecked(hash * 31 + b);
+            }
+            return hash;
         }
 
         /// <summary>
