@@ -35,7 +35,15 @@ namespace Add.Transfering
 
         public override int GetHashCode()
         {
-            return this._image_identifier.GetHashCode() ^ this._image_size.GetHashCode();
+            unchecked
+            {
+                int hash = this._image_size.GetHashCode();
+                foreach (byte b in this._image_identifier)
+                {
+                    hash = hash * 31 + b;
+                }
+                return hash;
+            }
         }
     }
 }
