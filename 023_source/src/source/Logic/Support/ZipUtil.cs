@@ -160,7 +160,7 @@ namespace Add.ImageTransferCli.Logic
                         }
 
                         // create the folder
-                        Directory.CreateDirectory(outputFolder);
+                        Directory.CreateDirectory(Path.GetDirectoryName(output));
 
                         // extract and write the file
                         using (FileStream streamWriter = File.Create(output))
