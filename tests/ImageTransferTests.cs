@@ -108,6 +108,11 @@ namespace Add.Tests
 				Assert.Contains(Activated(Fitting), log);
 				Assert.Equal(1, log.Split(new[] { "image activated" }, StringSplitOptions.None).Length - 1);   // the refused image does not send the previous one again
 				Assert.DoesNotContain(Activated(other), log);
+
+				r = Run(h, meter, "-IT:CI", "-IT:Img", File(h, "usb.bin", ImageTransferRulesTests.Image(1000, 0, 7009)), "-IT:Run");   // a USB image: the type has no USB object
+				Assert.True(r.ExitCode == 4, r.ToString());
+				Assert.Contains("Get USB version failed: not supported by device type!", r.Output);
+				Assert.DoesNotContain("TransferIsRunning = True", r.Output);
 			}
 		}
 

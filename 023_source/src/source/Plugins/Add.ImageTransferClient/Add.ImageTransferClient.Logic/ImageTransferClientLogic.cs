@@ -404,6 +404,12 @@ namespace Add.ImageTransferCli.Logic
                             {
                                 SendGetRequest(UsbInfoObjectLn, 2);
                             }
+                            else
+                            {
+                                DoOnMessage(_frameWork.GetLngString(SUBPARTITION_NAME, SUBPARTITION_NAME, "Get_USB_version_not_supported", "Get USB version failed: not supported by device type!"));
+                                _imageList.Clear();
+                                DoOnProgressFinished();
+                            }
                         }
                         else
                         {
