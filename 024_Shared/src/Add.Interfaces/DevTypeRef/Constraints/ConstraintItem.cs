@@ -35,6 +35,8 @@ namespace Add.DevTypeRef.ConstraintParser
 
     public override bool Check(object o)
     {
+      byte[] array = _value as byte[];
+      if (array != null && o is byte[]) return array.SequenceEqual((byte[])o);
       IComparable comp = o as IComparable;
       if (comp == null) return false;
       return comp.CompareTo(_value) == 0;
@@ -271,6 +273,7 @@ namespace Add.DevTypeRef.ConstraintParser
 
     private bool CheckMask(char[] value, int idxM, int idxV)
     {
+      if (idxM >= _maskFlag.Length) return idxV == value.Length;
       do
       {
         switch (_maskFlag[idxM])
@@ -394,6 +397,7 @@ namespace Add.DevTypeRef.ConstraintParser
 
     private bool CheckMask(byte[] value, int idxM, int idxV)
     {
+      if (idxM >= _maskFlag.Length) return idxV == value.Length;
       do
       {
         switch (_maskFlag[idxM])
