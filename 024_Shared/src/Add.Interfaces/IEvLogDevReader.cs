@@ -195,6 +195,7 @@ namespace Add.IEvLogDevReaderNS
 			reader.Read();
 			Value = reader.ReadElementContentAsDouble();
 			UnitName = reader.ReadElementContentAsString();
+			reader.ReadEndElement();
 		}
 
 		public void WriteXml(System.Xml.XmlWriter writer)
@@ -219,7 +220,7 @@ namespace Add.IEvLogDevReaderNS
 			if (!(String.IsNullOrEmpty(Unit))) {
 				return String.Format("{0} {1}", Value, Unit);
 			} else {
-				return Value.ToString();
+				return Value?.ToString() ?? String.Empty;
 			}
 		}
 
@@ -254,7 +255,7 @@ namespace Add.IEvLogDevReaderNS
 
 		public void WriteXml(System.Xml.XmlWriter writer)
 		{
-			writer.WriteElementString("Value", Value.ToString());
+			writer.WriteElementString("Value", Value?.ToString() ?? String.Empty);
 			if (!(String.IsNullOrEmpty(Unit))) {
 				writer.WriteElementString("Unit", Unit);
 			}
