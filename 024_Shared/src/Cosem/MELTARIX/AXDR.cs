@@ -146,7 +146,16 @@ namespace Add.MELTARIX
                     if (data != null && data_ptr != IntPtr.Zero)
                         Marshal.StructureToPtr(data[i], data_ptr + i * Marshal.SizeOf(typeof(Data)), false);
                 }
-                var result = Encode_Message(res_ptr, BufSize, type, invoke_id, length, descr_ptr, data_ptr);
+                var size = BufSize;
+                var result = Encode_Message(res_ptr, size, type, invoke_id, length, descr_ptr, data_ptr);
+                if (result > size)
+                {
+                    size = result;
+                    res_ptr = Marshal.ReAllocHGlobal(res_ptr, (IntPtr)size);
+                    result = Encode_Message(res_ptr, size, type, invoke_id, length, descr_ptr, data_ptr);
+                }
+                if (result < 0 || result > size)
+                    throw new InvalidOperationException("Encode_Message failed");
                 var resultbytes = new byte[result];
                 Marshal.Copy(res_ptr, resultbytes, 0, result);
                 return resultbytes;
@@ -301,7 +310,16 @@ namespace Add.MELTARIX
                     if (data != null && 0 != data.Length && data_ptr != IntPtr.Zero)
                         Marshal.StructureToPtr(data[i], data_ptr + i * Marshal.SizeOf(typeof(Data)), false);
                 }
-                var result = Encode_MessageEx(res_ptr, BufSize, type, invoke_id, length, descr_ptr, method_descr_ptr, data_ptr);
+                var size = BufSize;
+                var result = Encode_MessageEx(res_ptr, size, type, invoke_id, length, descr_ptr, method_descr_ptr, data_ptr);
+                if (result > size)
+                {
+                    size = result;
+                    res_ptr = Marshal.ReAllocHGlobal(res_ptr, (IntPtr)size);
+                    result = Encode_MessageEx(res_ptr, size, type, invoke_id, length, descr_ptr, method_descr_ptr, data_ptr);
+                }
+                if (result < 0 || result > size)
+                    throw new InvalidOperationException("Encode_MessageEx failed");
                 var resultbytes = new byte[result];
                 Marshal.Copy(res_ptr, resultbytes, 0, result);
                 return resultbytes;
