@@ -61,11 +61,12 @@ namespace Add.Interfaces
             string result;
             var extraTypes = GetTypes(elements);
             var serializer = GetSerializer(typeof(T[]), extraTypes);
-            var enc = new ASCIIEncoding();
+            var enc = new UTF8Encoding();
             using (var ms = new MemoryStream())
             {
                 serializer.Serialize(ms, elements);
-                result = enc.GetString(ms.ToArray());
+                ms.Position = 0;
+                result = new StreamReader(ms, enc).ReadToEnd();
             }
             return result;
         }
@@ -81,7 +82,7 @@ namespace Add.Interfaces
             T[] result;
             var serializer = GetSerializer(typeof(T[]), extraTypes);
 
-            var enc = new ASCIIEncoding();
+            var enc = new UTF8Encoding();
             using (var ms = new MemoryStream(enc.GetBytes(xml)))
             {
                 result = (T[])serializer.Deserialize(ms);
