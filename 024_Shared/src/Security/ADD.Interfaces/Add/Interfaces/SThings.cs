@@ -83,7 +83,7 @@ namespace Add.Interfaces
         public CfgType? cfg;
         [XmlIgnore]
         public Cosem_ObjInfo info;
-        [XmlAttribute]
+        [XmlElement]
         public TRef reference;
         [XmlIgnore]
         public object[] cfgbody;
