@@ -36,7 +36,7 @@ namespace Add.MELTARIX
 
         IntPtr ItemPtr(int i)
         {
-            return (IntPtr)((int)items + i * Marshal.SizeOf(typeof(Data)));
+            return (IntPtr)((long)items + (long)i * Marshal.SizeOf(typeof(Data)));
         }
 
         public /* indexer */ Data this[int i]
@@ -76,6 +76,7 @@ namespace Add.MELTARIX
                 }
 
                 tag = (byte)(TAG.ARRAY);
+                int oldLength = length;
                 length = value;
 
                 if (items != IntPtr.Zero)
@@ -83,6 +84,8 @@ namespace Add.MELTARIX
                         (IntPtr)(value * Marshal.SizeOf(typeof(Data))));
                 else
                     items = Marshal.AllocHGlobal(value * Marshal.SizeOf(typeof(Data)));
+                for (int b = oldLength * Marshal.SizeOf(typeof(Data)); b < value * Marshal.SizeOf(typeof(Data)); ++b)
+                    Marshal.WriteByte(items, b, 0);
             }
         }
 
@@ -286,6 +289,8 @@ namespace Add.MELTARIX
         public override string ToString()
         {
             byte[] arr = this.ToArray();
+            if (tag == (byte)(TAG.UTF8_STRING))
+                return System.Text.Encoding.UTF8.GetString(arr, 0, arr.Length);
             return System.Text.Encoding.ASCII.GetString(arr, 0, arr.Length);
         }
 
@@ -772,8 +777,8 @@ namespace Add.MELTARIX
 
             set
             {
-                this.CheckTag(TAG.UTC_DATE_TIME_32);
                 CheckUtcTime(value);
+                this.Tag = TAG.UTC_DATE_TIME_32;
                 _DoubleLongUnsigned = (UInt32)(value - _utcTimeStart).TotalSeconds;
             }
         }
@@ -790,8 +795,8 @@ namespace Add.MELTARIX
 
             set
             {
-                this.CheckTag(TAG.UTC_DATE_TIME_40);
                 CheckUtcTime(value.DateTime);
+                this.Tag = TAG.UTC_DATE_TIME_40;
                 _DoubleLongUnsigned = (UInt32)(value.DateTime - _utcTimeStart).TotalSeconds;
                 _uint8Adv = value.ClockStatus;
             }
@@ -807,10 +812,10 @@ namespace Add.MELTARIX
 
             set
             {
-                this.CheckTag(TAG.LONG40);
                 // max positive value for 40bit two's complement
                 if (value < -549755813888 || value > 549755813887)
                     throw new System.Exception("Invalid Long40 value");
+                this.Tag = TAG.LONG40;
                 _Long64 = value;
             }
         }
@@ -824,10 +829,10 @@ namespace Add.MELTARIX
             }
             set
             {
-                this.CheckTag(TAG.LONG40_UNSIGNED);
                 // max 40bit value is 40 ones
                 if (value > 1099511627775)
                     throw new System.Exception("Invalid Long40Unsigned value");
+                this.Tag = TAG.LONG40_UNSIGNED;
                 _Long64Unsigned = value;
             }
         }
@@ -977,10 +982,10 @@ namespace Add.MELTARIX
                     return this.Enum.ToString();
 
                 case TAG.FLOAT32:
-                    return this.Float32.ToString();
+                    return this.Float32.ToString(CultureInfo.InvariantCulture);
 
                 case TAG.FLOAT64:
-                    return this.Float64.ToString();
+                    return this.Float64.ToString(CultureInfo.InvariantCulture);
 
                 case TAG.DATE_TIME:
                     return this.DateTime.ToString("s");
