@@ -40,13 +40,13 @@ namespace Add.Tariff
         [XmlAttribute] 
         public string calendar_name_passive;
 
-        [XmlAttribute] 
+        [XmlArray] 
         public Season[] season_profile_passive;
 
-        [XmlAttribute] 
+        [XmlArray] 
         public Week_profile[] week_profile_table_passive;
 
-        [XmlAttribute] 
+        [XmlArray] 
         public Day_profile[] day_profile_table_passive;
 
         [XmlAttribute] 
