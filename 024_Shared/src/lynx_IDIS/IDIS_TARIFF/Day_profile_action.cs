@@ -46,6 +46,7 @@ namespace Add.Tariff
 
             set
             {
+                if (script_logical_name == null) script_logical_name = new byte[6];
                 script_logical_name[0] = (byte) ((value >> 40) & 0xFF);
                 script_logical_name[1] = (byte) ((value >> 32) & 0xFF);
                 script_logical_name[2] = (byte) ((value >> 24) & 0xFF);
