@@ -9,7 +9,7 @@ namespace Add.Tariff
         ///<summary>
         ///SpecialDaysTable ::= SEQUENCE OF SpecDayEntry
         ///</summary>
-        [XmlAttribute] 
+        [XmlArray] 
         public Spec_day_entry[] entries;
 
         public Special_days_table()
