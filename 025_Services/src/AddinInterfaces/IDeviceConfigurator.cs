@@ -32,12 +32,16 @@ namespace Add.IDevCfg
         {
             get
             {
+                if (AC_lognameId == null)
+                    return 0;
                 return AC_lognameId[5] + AC_lognameId[4] * (long)0x100 + AC_lognameId[3] * (long)0x10000 +
                     AC_lognameId[2] * (long)0x1000000 + AC_lognameId[1] * (long)0x100000000 + AC_lognameId[0] * (long)0x100000000
                     * (long)0x100;
             }
             set
             {
+                if (AC_lognameId == null)
+                    AC_lognameId = new byte[6];
                 AC_lognameId[0] = (byte)((value >> 8 * 5) & 0xFF);
                 AC_lognameId[1] = (byte)((value >> 8 * 4) & 0xFF);
                 AC_lognameId[2] = (byte)((value >> 8 * 3) & 0xFF);
@@ -51,12 +55,16 @@ namespace Add.IDevCfg
         {
             get
             {
+                if (SD_lognameId == null)
+                    return 0;
                 return SD_lognameId[5] + SD_lognameId[4] * (long)0x100 + SD_lognameId[3] * (long)0x10000 +
                     SD_lognameId[2] * (long)0x1000000 + SD_lognameId[1] * (long)0x100000000 + SD_lognameId[0] * (long)0x100000000
                     * (long)0x100;
             }
             set
             {
+                if (SD_lognameId == null)
+                    SD_lognameId = new byte[6];
                 SD_lognameId[0] = (byte)((value >> 8 * 5) & 0xFF);
                 SD_lognameId[1] = (byte)((value >> 8 * 4) & 0xFF);
                 SD_lognameId[2] = (byte)((value >> 8 * 3) & 0xFF);
