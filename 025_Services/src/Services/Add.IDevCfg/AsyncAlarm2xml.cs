@@ -7,7 +7,7 @@ namespace Add.IDevCfg
     [Serializable]
     public struct AsyncAlarmStruct
     {
-        [XmlAttribute] public DateTime? Time;
+        [XmlElement] public DateTime? Time;
         [XmlAttribute] public string Description;
         [XmlArray] public byte[] AlarmLn;
     }
