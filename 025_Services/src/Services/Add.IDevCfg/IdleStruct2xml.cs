@@ -23,8 +23,8 @@ namespace Add.IDevCfg
     [Serializable]
     public struct IdleStruct
     {
-        [XmlAttribute] public DateTime? StartTime;
-        [XmlAttribute] public DateTime? EndTime;
+        [XmlElement(IsNullable = true)] public DateTime? StartTime;
+        [XmlElement(IsNullable = true)] public DateTime? EndTime;
         [XmlAttribute] public ushort ClassId;
         [XmlArray] public byte[] Ln;
         [XmlAttribute] public string DescriptionStart;
