@@ -320,6 +320,7 @@ namespace Add.Security.Dlms.ClientApplicationLayer
 
             CheckKeyExists(keyInfo, securityContext);
 
+            var previousDecryptFrameCounter = securityContext.KeySet[keyInfo].DecryptFrameCounter;
             IEnumerable<byte> tag;
             var payload = this.Decode(keyInfo, apdu, securityContext, out tag);
 
@@ -367,6 +368,7 @@ namespace Add.Security.Dlms.ClientApplicationLayer
             }
             catch (System.Security.Cryptography.CryptographicException ex)
             {
+                securityContext.KeySet[keyInfo].DecryptFrameCounter = previousDecryptFrameCounter;
                 throw new EncryptionException(ExceptionType.DecryptError, "Can not decrypt apdu {0}", ex.Message);
             }
         }
