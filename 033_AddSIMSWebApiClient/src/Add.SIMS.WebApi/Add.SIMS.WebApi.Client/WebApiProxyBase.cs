@@ -298,7 +298,8 @@ namespace Add.SIMS.WebApi.Client
                 for (var i = 0; i < args.Length; i++)
                 {
                     var value = args[i];
-                    GetSerializer(value.GetType(), parameterInfo[i].Name).WriteObject(writer, value);
+                    GetSerializer(value != null ? value.GetType() : parameterInfo[i].ParameterType,
+                                  parameterInfo[i].Name).WriteObject(writer, value);
                 }
                 writer.WriteEndElement();
             }
