@@ -42,9 +42,17 @@ namespace Add.Utilities
         {
             var sb = new StringBuilder(text.Length);
 
-            foreach (char c in text)
+            for (int i = 0; i < text.Length; i++)
             {
-                sb.Append(IsLegalXmlChar(c) ? c : _placeholder);
+                char c = text[i];
+                if (char.IsHighSurrogate(c) && i + 1 < text.Length && char.IsLowSurrogate(text[i + 1]))
+                {
+                    sb.Append(c).Append(text[++i]);
+                }
+                else
+                {
+                    sb.Append(IsLegalXmlChar(c) ? c : _placeholder);
+                }
             }
 
             base.WriteString(sb.ToString());
