@@ -76,7 +76,7 @@ namespace Add.Utilities
 				var serializer = GetSerializer(typeof(T[]), types);
 				serializer.Serialize(memoryStream, elements);
 				var bufferBytes = memoryStream.ToArray();
-				var sb = new ASCIIEncoding();
+				var sb = new UTF8Encoding();
 				return sb.GetString(bufferBytes, 0, bufferBytes.Length);
 			}
 		}
@@ -91,7 +91,7 @@ namespace Add.Utilities
 			}
 
 			var serializer = GetSerializer(typeof(T[]), extraTypes);
-			var encoding = new ASCIIEncoding();
+			var encoding = new UTF8Encoding();
 			var buffer = encoding.GetBytes(xml);
 			using (var memStream = new MemoryStream(buffer))
 			{
