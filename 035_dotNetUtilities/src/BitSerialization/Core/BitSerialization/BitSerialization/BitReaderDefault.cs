@@ -90,7 +90,7 @@ namespace Add.Utilities.Serializers {
             object result;
             try {
                 var type = Type.GetType(typeName);
-                if (type == null) {
+                if (type == null || !typeof(IBitSerializable).IsAssignableFrom(type)) {
                     throw new BitSerializationException("Can not get type {0}.", typeName);
                 }
 
