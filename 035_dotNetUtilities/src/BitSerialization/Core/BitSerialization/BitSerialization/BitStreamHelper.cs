@@ -42,7 +42,14 @@ namespace Add.Utilities.Serializers {
         public static byte[] ReadByteArray(Stream stream, int size) {
             var result = new byte[size];
             try {
-                stream.Read(result, 0, size);
+                var offset = 0;
+                while (offset < size) {
+                    var read = stream.Read(result, offset, size - offset);
+                    if (read <= 0) {
+                        throw new BitSerializationException("End of the Stream was reached");
+                    }
+                    offset += read;
+                }
             } catch (Exception e) {
                 throw new BitSerializationException(e, "Can not read byte array");
             }
