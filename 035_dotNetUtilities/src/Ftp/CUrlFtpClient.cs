@@ -18,10 +18,10 @@ namespace Add.Utilities.Ftp
         public CUrlFtpClient(string address, string user, string password)
             : this(string.IsNullOrEmpty(user)
                        ? string.Format("curl -o {{1}} ftp://{0}/{{0}}", address)
-                       : string.Format("curl -o {{1}} ftp://{1}:{2}@{0}/{{0}}", address, user, password),
+                       : string.Format("curl -o {{1}} ftp://{1}:{2}@{0}/{{0}}", address, user, EscapeFormat(password)),
                    string.IsNullOrEmpty(user)
                        ? string.Format("curl -T {{0}} ftp://{0}/", address)
-                       : string.Format("curl -T {{0}} ftp://{1}:{2}@{0}/", address, user, password))
+                       : string.Format("curl -T {{0}} ftp://{1}:{2}@{0}/", address, user, EscapeFormat(password)))
         {
         }
 
@@ -217,6 +217,11 @@ namespace Add.Utilities.Ftp
                                              "Download file:'{0}' Unauthorized AccessException.",
                                              sourceFilePath);
             }
+        }
+
+        private static string EscapeFormat(string value)
+        {
+            return value == null ? null : value.Replace("{", "{{").Replace("}", "}}");
         }
 
         private static FtpStatusCode Execute(string command, TimeSpan timeout)
