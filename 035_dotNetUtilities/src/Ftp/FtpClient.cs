@@ -506,6 +506,7 @@ namespace Add.Utilities.Ftp
             var client = new global::Add.Utilities.NetFtpClient.FtpClient
                              {
                                  Host = Uri.Host,
+                                 Port = Uri.Port,
                                  SocketKeepAlive = KeepAlive,
                                  Credentials = new NetworkCredential(_userName, _password),
                                  DataConnectionType =
