@@ -47,7 +47,8 @@ namespace Add.Utilities
 													action();
 												}
 												_timer.Dispose();
-											}, null, (long)_timeout.TotalMilliseconds, -1);
+											}, null, Timeout.Infinite, -1);
+			_timer.Change((long)_timeout.TotalMilliseconds, -1);
 
 			cancelation.AddTimer(_timer);
 		}
