@@ -27,7 +27,7 @@ namespace Add.Utilities
 			{
 				foreach (Delegate @delegate in eventHandlers.GetInvocationList())
 				{
-					if (@delegate.Target.Equals(target))
+					if (@delegate.Target != null && @delegate.Target.Equals(target))
 					{
 						result += (EventHandler<T>)@delegate;
 					}
