@@ -86,7 +86,7 @@ namespace Add.Utilities
 			_asyncEventSyncObject = new object();
 			_asyncEventPosted = new AutoResetEvent(false);
 			_asyncEvents = new Queue<IAsyncEvent>();
-			_thread = new Thread(AsyncEventNotificationThread) { Name = "EventHelper" };
+			_thread = new Thread(AsyncEventNotificationThread) { Name = "EventHelper", IsBackground = true };
 			_thread.Start();
 		}
 
