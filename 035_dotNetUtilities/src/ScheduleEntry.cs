@@ -215,7 +215,10 @@ namespace Add.Utilities
 		public void WeekDayCorrection()
 		{
 			if (this._values.Contains(7) && !this._values.Contains(0))
+			{
 				this._values.Insert(0, 0);
+				this._inverseValues.Remove(0);
+			}
 			this._values.Remove(7);
 			this._inverseValues.Remove(7);
 		}
