@@ -377,6 +377,7 @@ namespace Add.Utilities
 					newHrStart = this._hourEntry.Last;
 					newDyStart = this._dayEntry.Last;
 				}
+				newMonthStart = newMthStart;
 
 				// There are 28-31 days in month, therefore correct a day entry value
 				if (newDyStart <= DateTime.DaysInMonth(newYearStart, newMthStart))
@@ -500,8 +501,8 @@ namespace Add.Utilities
 		/// <returns>Next task time</returns>
 		public DateTime GetInverseNextTime(DateTime start)
 		{
-			// Round to minute
-			long ticks = start.Ticks % TimeSpan.TicksPerMinute;
+			// Round to minute (to second for extended task)
+			long ticks = start.Ticks % (CronType == ScheduleCronType.Standart ? TimeSpan.TicksPerMinute : TimeSpan.TicksPerSecond);
 			start = new DateTime(start.Ticks - ticks, start.Kind);
 			start = CronType == ScheduleCronType.Standart ? start.AddMinutes(1) : start.AddSeconds(1);
 			if (!Check(start))
@@ -569,7 +570,8 @@ namespace Add.Utilities
 		/// <returns>True if time belongs to a task</returns>
 		public bool Check(DateTime value)
 		{
-			return this._minuteEntry.Contains(value.Minute)
+			return (this._secondEntry == null || this._secondEntry.Contains(value.Second))
+				&& this._minuteEntry.Contains(value.Minute)
 				&& this._hourEntry.Contains(value.Hour)
 				&& this._dayEntry.Contains(value.Day)
 				&& this._monthEntry.Contains(value.Month)
