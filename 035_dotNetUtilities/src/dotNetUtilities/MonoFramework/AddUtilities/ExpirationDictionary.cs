@@ -216,7 +216,18 @@ namespace Add.Utilities
                     {
                         foreach (var pair in list)
                         {
-                            handler(this, new DictionaryItemExpiredEventArgs<TKey, TValue>() { Key = pair.Key, Value = pair.Value.Value });
+                            try
+                            {
+                                handler(this, new DictionaryItemExpiredEventArgs<TKey, TValue>() { Key = pair.Key, Value = pair.Value.Value });
+                            }
+                            catch (ThreadInterruptedException)
+                            {
+                                throw;
+                            }
+                            catch (Exception)
+                            {
+                                // Ошибка обработчика не должна останавливать поток истечения
+                            }
                         }
                     }
 
