@@ -12,6 +12,7 @@ namespace Add.Utilities
         {
             public readonly ManualResetEvent Event;
             public readonly int ThreadId;
+            public int Count = 1;
 
             public EventAndThreadId(ManualResetEvent @event, int threadId)
             {
@@ -37,6 +38,7 @@ namespace Add.Utilities
                     }
                     if (evt.ThreadId == currentThreadId)
                     {
+                        evt.Count++;
                         break;
                     }
                 }
@@ -49,7 +51,7 @@ namespace Add.Utilities
             lock (_lock)
             {
                 EventAndThreadId evt;
-                if (_lockedKeys.TryGetValue(key, out evt))
+                if (_lockedKeys.TryGetValue(key, out evt) && --evt.Count == 0)
                 {
                     _lockedKeys.Remove(key);
                     evt.Event.Set();
