@@ -207,6 +207,7 @@ namespace Add.Utilities
             if (disposing)
             {
                 Disconnect();
+                _tcpSocket.Close();
             }
         }
     }
