@@ -94,7 +94,7 @@ namespace AXDR2
             int maxDataBitCount = bitcount(_min < 0 ? ~_min : _min);
             int minDataBitCount = bitcount(_max < 0 ? ~_max : _max);
             _size = Math.Max(maxDataBitCount, minDataBitCount);
-            if (!(_min < 0 && _max >= 0))
+            if (_min < 0)
                 _size++;
             _size = (_size + 7 & ~7) >> 3;
         }
