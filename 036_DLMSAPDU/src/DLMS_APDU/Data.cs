@@ -225,17 +225,23 @@ namespace DLMS_APDU
 
         public T DecodeStruct<T>()
         {
-            T ret = (T)Activator.CreateInstance(typeof(T));
+            object ret = Activator.CreateInstance(typeof(T));
             FieldInfo[] fis = typeof(T).GetFields();
             if (Struct_Data_Length != fis.Length)  
                 throw new InvalidCastException("DataArrayToStruct");
             for (int i = 0; i < fis.Length; i++)
-                fis[i].SetValue(ret, Struct_Data[i].Value);
-            return ret;
+            {
+                object v = Struct_Data[i].Value;
+                if (v is Int64 && (fis[i].FieldType.IsPrimitive || fis[i].FieldType.IsEnum))
+                    v = Encoder.ConvertTo(fis[i].FieldType, v);
+                fis[i].SetValue(ret, v);
+            }
+            return (T)ret;
         }
 
         public int TypeToTag(Type t)
         {
+            if (t.IsEnum) return Tag_enum;
             switch (Type.GetTypeCode(t))
             {
                 case TypeCode.Boolean: return Tag_boolean;
@@ -379,14 +385,14 @@ namespace DLMS_APDU
         [Flags]
         public enum EClock_status : byte
         {
-            invalid         = 0,
-            doubtful        = 1,
-            different_base  = 2,
-            invalid_status  = 3,
-            reserved1       = 4,
-            reserved2       = 5,
-            reserved3       = 6,
-            daylight_saving = 7
+            invalid         = 0x01,
+            doubtful        = 0x02,
+            different_base  = 0x04,
+            invalid_status  = 0x08,
+            reserved1       = 0x10,
+            reserved2       = 0x20,
+            reserved3       = 0x40,
+            daylight_saving = 0x80
         }
         public EClock_status clock_status
         {

@@ -43,7 +43,7 @@ res++;
 return (res + 7 & -8) >> 3;
 }
 
-private static object ConvertTo(Type t, object val)
+internal static object ConvertTo(Type t, object val)
 {
 Type vt = val.GetType();
 if(t == vt)
