@@ -335,7 +335,7 @@ items.Add(decodeObject(elementSize, t.GetElementType()));
 }
 Array buf = Array.CreateInstance(t.GetElementType(), items.Count);
 for(int i = 0; i < buf.Length; i++) {
-buf.SetValue(items[i], i);
+buf.SetValue(ConvertTo(t.GetElementType(), items[i]), i);
 }
 return buf;
 }
