@@ -13,7 +13,7 @@ namespace Add.IDevCfg
         /// <summary>
         /// Тип устройства
         /// </summary>
-        [XmlAttribute]
+        [XmlElement]
         public Add.DevTypeRef.DevType DeviceType;
 
         /// <summary>
