@@ -194,34 +194,34 @@ namespace Add.BlockTransferCore.GBT
         {
             lock (_lock)
             {
-            if (blockNo == 1)
-            {
-                _deviceToDataNotificationInfo.Remove(deviceId);
+                if (blockNo == 1)
+                {
+                    _deviceToDataNotificationInfo.Remove(deviceId);
+                    if (isLlast)
+                        return blockData.ToArray();
+                    _deviceToDataNotificationInfo.Add(deviceId, new DataNotificationGbtInfo(1, blockData));
+
+                    return null;
+                }
+
+                DataNotificationGbtInfo info;
+                if (!_deviceToDataNotificationInfo.TryGetValue(deviceId, out info))
+                    return null;
+
+                if (info.LastBlockNo + 1 != blockNo)
+                {
+                    _deviceToDataNotificationInfo.Remove(deviceId);
+                    return null;
+                }
+
+                info.LastBlockNo++;
+                info.Buffer.AddRange(blockData);
                 if (isLlast)
-                    return blockData.ToArray();
-                _deviceToDataNotificationInfo.Add(deviceId, new DataNotificationGbtInfo(1, blockData));
-
+                {
+                    _deviceToDataNotificationInfo.Remove(deviceId);
+                    return info.Buffer.ToArray();
+                }
                 return null;
-            }
-
-            DataNotificationGbtInfo info;
-            if (!_deviceToDataNotificationInfo.TryGetValue(deviceId, out info))
-                return null;
-
-            if (info.LastBlockNo + 1 != blockNo)
-            {
-                _deviceToDataNotificationInfo.Remove(deviceId);
-                return null;
-            }
-
-            info.LastBlockNo++;
-            info.Buffer.AddRange(blockData);
-            if (isLlast)
-            {
-                _deviceToDataNotificationInfo.Remove(deviceId);
-                return info.Buffer.ToArray();
-            }
-            return null;
             }
         }
 
