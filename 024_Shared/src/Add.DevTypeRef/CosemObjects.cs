@@ -233,7 +233,7 @@ namespace Add.DevTypeRef
 
         public Cosem_DataInfo()
         {
-            class_id = 1;
+            class_id = (ushort)CosemClassId.Data;
         }
     }
 
@@ -248,7 +248,7 @@ namespace Add.DevTypeRef
 
         public Cosem_RegisterInfo()
         {
-            class_id = 3;
+            class_id = (ushort)CosemClasses.DLMS_CLASS_ID_REGISTER;
         }
     }
 

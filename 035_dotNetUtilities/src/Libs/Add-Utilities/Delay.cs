@@ -47,8 +47,8 @@ namespace Add.Utilities
 													action();
 												}
 												_timer.Dispose();
-											}, null, Timeout.Infinite, -1);
-			_timer.Change((long)_timeout.TotalMilliseconds, -1);
+											}, null, Timeout.Infinite, Timeout.Infinite);
+			_timer.Change((long)_timeout.TotalMilliseconds, Timeout.Infinite);
 
 			cancelation.AddTimer(_timer);
 		}
