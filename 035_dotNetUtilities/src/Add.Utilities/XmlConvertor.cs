@@ -76,8 +76,8 @@ namespace Add.Utilities
 				var serializer = GetSerializer(typeof(T[]), types);
 				serializer.Serialize(memoryStream, elements);
 				var bufferBytes = memoryStream.ToArray();
-				var sb = new UTF8Encoding();
-				return sb.GetString(bufferBytes, 0, bufferBytes.Length);
+				var encoding = new UTF8Encoding();
+				return encoding.GetString(bufferBytes, 0, bufferBytes.Length);
 			}
 		}
 
