@@ -532,15 +532,11 @@ namespace SelraNix {
 		/// <returns>Истина, если преобразование успешно, ложь в ином случае
 		/// Параметр dateTime устанавливается в DateTime.MinValue</returns>
 		public bool TryToDateTime(DateTimeConvertOptions options, out DateTime dateTime) {
-			if (!IsDeterminate(options)) {
+			DateTime d;
+			if (!IsDeterminate(options) || !Date.TryToDateTime(options, out d)) {
 				dateTime = DateTime.MinValue;
 				return false;
 			} else {
-				DateTime d;
-				if (!Date.TryToDateTime(options, out d)) {
-					dateTime = DateTime.MinValue;
-					return false;
-				}
 				TimeSpan t = Time.ToTimeSpan(options);
 
 				dateTime = new DateTime(d.Year, d.Month, d.Day, t.Hours, t.Minutes, t.Seconds, t.Milliseconds, DateTimeKind.Local);
@@ -596,15 +592,11 @@ namespace SelraNix {
 		/// DateTime.Weekday не учитывается</param>
 		/// <returns>Истина в случае успешного преобразования. </returns>
 		public bool TryToUtcDateTime(DateTimeConvertOptions options, out DateTime dateTime) {
-			if (!IsDeterminate(options)) {
+			DateTime d;
+			if (!IsDeterminate(options) || !Date.TryToDateTime(options, out d)) {
 				dateTime = DateTime.MinValue;
 				return false;
 			} else {
-				DateTime d;
-				if (!Date.TryToDateTime(options, out d)) {
-					dateTime = DateTime.MinValue;
-					return false;
-				}
 				TimeSpan t = Time.ToTimeSpan(options);
 
 				// deviation
