@@ -17,11 +17,11 @@ namespace Add.Utilities.Ftp
 
         public CUrlFtpClient(string address, string user, string password)
             : this(string.IsNullOrEmpty(user)
-                       ? string.Format("curl -o {{1}} ftp://{0}/{{0}}", address)
-                       : string.Format("curl -o {{1}} ftp://{1}:{2}@{0}/{{0}}", address, user, EscapeFormat(password)),
+                       ? string.Format("curl -o \"{{1}}\" \"ftp://{0}/{{0}}\"", address)
+                       : string.Format("curl -o \"{{1}}\" \"ftp://{1}:{2}@{0}/{{0}}\"", address, user, EscapeFormat(password)),
                    string.IsNullOrEmpty(user)
-                       ? string.Format("curl -T {{0}} ftp://{0}/", address)
-                       : string.Format("curl -T {{0}} ftp://{1}:{2}@{0}/", address, user, EscapeFormat(password)))
+                       ? string.Format("curl -T \"{{0}}\" ftp://{0}/", address)
+                       : string.Format("curl -T \"{{0}}\" ftp://{1}:{2}@{0}/", address, user, EscapeFormat(password)))
         {
         }
 

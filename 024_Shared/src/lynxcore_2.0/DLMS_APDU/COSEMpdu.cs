@@ -228,8 +228,8 @@ namespace DLMS_APDU
     public class Get_Request_Normal
     {
         [ASNAttribute(Size = 1)] public byte invoke_id_and_priority; //The value 192 indicates Normal priority.
-        [ASNAttribute(Optional = true)] public Selective_Access_Descriptor access_selection;
         public Cosem_Attribute_Descriptor cosem_attribute_descriptor = new Cosem_Attribute_Descriptor();
+        [ASNAttribute(Optional = true)] public Selective_Access_Descriptor access_selection;
     }
 
     [Serializable]
@@ -290,8 +290,8 @@ namespace DLMS_APDU
     public class Set_Request_Normal
     {
         [ASNAttribute(Size = 1)] public byte invoke_id_and_priority; //The value 192 indicates Normal priority.
-        [ASNAttribute(Optional = true)] public Selective_Access_Descriptor access_selection;
         public Cosem_Attribute_Descriptor cosem_attribute_descriptor = new Cosem_Attribute_Descriptor();
+        [ASNAttribute(Optional = true)] public Selective_Access_Descriptor access_selection;
 
         public Data Value = new Data();
     }
@@ -301,9 +301,9 @@ namespace DLMS_APDU
     public class Set_Request_With_First_Datablock
     {
         [ASNAttribute(Size = 1)] public byte invoke_id_and_priority;
+        public Cosem_Attribute_Descriptor cosem_attribute_descriptor = new Cosem_Attribute_Descriptor();
         [ASNAttribute(Optional = true)] public Selective_Access_Descriptor access_selection;
         public DataBlock_SA datablock;
-        public Cosem_Attribute_Descriptor cosem_attribute_descriptor = new Cosem_Attribute_Descriptor();
     }
 
     [Serializable]
